@@ -1,0 +1,599 @@
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.EventSystems;
+
+/// <summary>
+/// 栞
+/// </summary>
+public class Bookmark : MonoBehaviour
+{
+    private enum STEP
+    {
+        INIT,
+        API_USERIAPINFO,
+        API_USERIAPINFO_,
+        API_GETEPISODELIST,
+        API_GETEPISODELIST_,
+        API_GETEPISODE,
+        API_GETEPISODE_,
+        API_EPIUPDATECHECK,
+        API_EPIUPDATECHECK_,
+        DIALOG,
+        DIALOG_,
+        MAIN,
+        MENU,
+        NEXT_PLAYER,
+        NEXT_CONFIG,
+        NEXT_TOP
+    }
+
+    // サウンド
+    private SeManager se;
+    private VoiceManager voice;
+    private SoundPlayer sound;
+    private CriAtomExPlayback pb;
+
+    private HttpRequestManager http;
+
+    // DBテーブル
+    private ComepUserTable dbTable;
+
+    public GameObject[] bookmark;
+    public GameObject touchGuard;
+
+    private int bmarkNo;
+
+    private int dialogMesId;
+
+    private STEP step;
+
+    void Start()
+    {
+        // SEマネージャーのインスタンスを取得
+        se = SingletonMonoBehaviour<SeManager>.Instance;
+        voice = SingletonMonoBehaviour<VoiceManager>.Instance;
+        sound = SingletonMonoBehaviour<SoundPlayer>.Instance;
+
+        http = HttpRequestManager.Instance;
+
+        // UserDataテーブルを取得
+        dbTable = MyDatabase.Instance.GetComepUserTable();
+    }
+        
+    void Update()
+    {
+        switch (step)
+        {
+            case STEP.INIT:
+                for (int i = 0; i < bookmark.Length; i++)
+                {
+                    var komaru = dbTable.SelectFromPrimaryKey(i + 1);
+
+                    if (komaru.initial != true)
+                    {
+                        bookmark[i].GetComponent<BookmarkData>().setBookmark(komaru);
+                    }
+                }
+
+                Wipe.FadeIn();
+                step = STEP.MAIN;
+                break;
+
+            case STEP.MAIN:
+                if (Application.platform == RuntimePlatform.Android && Input.GetKeyDown(KeyCode.Escape))
+                {
+                    OnClick_MENU();
+                }
+                break;
+
+            case STEP.MENU:
+                if (Wipe.IsEnd())
+                {
+                    Loading.SetLevelName("Menu");
+                    SceneManager.LoadScene("Loading");
+                }
+                break;
+
+            case STEP.NEXT_PLAYER:
+                http.HideIndicator();
+                if (Wipe.IsEnd() && pb.GetStatus() == CriAtomExPlayback.Status.Removed)
+                {
+                    Loading.SetLevelName("Player");
+                    SceneManager.LoadScene("Loading");
+                }
+                break;
+
+            case STEP.NEXT_CONFIG:
+                http.HideIndicator();
+                if (Wipe.IsEnd())
+                {
+                    Loading.SetLevelName("Config");
+                    SceneManager.LoadScene("Loading");
+                }
+                break;
+
+            case STEP.NEXT_TOP:
+                http.HideIndicator();
+                if (Wipe.IsEnd())
+                {
+                    Loading.SetLevelName("Top");
+                    SceneManager.LoadScene("Loading");
+                }
+                break;
+
+            case STEP.API_USERIAPINFO:
+                http.ShowIndicator();
+                StartCoroutine(http.ProcessGetIAPInfo());
+                step = STEP.API_USERIAPINFO_;
+                break;
+            case STEP.API_USERIAPINFO_:
+                if (http.ProcEnd)
+                {
+                    if (http.State == 2)
+                    {
+                        Debug.Log(http.ResponseText);
+                        // JSON形式から変換
+                        var response = JsonUtility.FromJson<ResponseSubscribe>(http.ResponseText);
+
+                        // サブスク状態(登録、未登録)を保存
+                        UserData.Subscriber = response.user_status.subscribe ? "YES" : "NO";
+
+                        // データ保存
+                        UserData.Save();
+
+                        if (Common.SUBSCRIBERDEBUGFLAG == true)
+                        {
+                            // サブスクリプション配信デバック中
+
+                            if (sound.save_listId == 0)
+                            {
+                                // 栞選択データがプロローグの時
+                                Debug.Log("しおり：プロローグ");
+                                Wipe.FadeOut();
+                                step = STEP.NEXT_PLAYER;
+                            }
+                            else
+                            {
+                                // 栞選択データがプロローグではない時
+                                Debug.Log("しおり：プロローグ以外");
+                                step = STEP.API_GETEPISODELIST;
+                            }
+                        }
+                        else
+                        {
+                            // サブスク
+                            if (UserData.Subscriber == "NO")
+                            {
+                                //未登録
+                                dialogMesId = 8;
+                                step = STEP.DIALOG;
+                            }
+                            else
+                            {
+                                //登録済
+                                if (sound.save_listId == 0)
+                                {
+                                    // 栞選択データがプロローグの時
+                                    Debug.Log("しおり：プロローグ");
+                                    Wipe.FadeOut();
+                                    step = STEP.NEXT_PLAYER;
+                                }
+                                else
+                                {
+                                    // 栞選択データがプロローグではない時
+                                    Debug.Log("しおり：プロローグ以外");
+                                    step = STEP.API_GETEPISODELIST;
+                                }
+                            }
+
+
+                        }
+                    }
+                    else if (http.State == -1)
+                    {
+                        if (http.ErrorCode == 4)
+                        {
+                            //ログインできない
+                            dialogMesId = 15;
+                        }
+                        else
+                        {
+                            //API1失敗
+                            dialogMesId = 2;
+                        }
+                        step = STEP.DIALOG;
+                    }
+                }
+                break;
+
+            case STEP.API_GETEPISODELIST:
+                http.ShowIndicator();
+                StartCoroutine(http.ProcessGetEpisodeList());
+                step = STEP.API_GETEPISODELIST_;
+                break;
+            case STEP.API_GETEPISODELIST_:
+                if (http.ProcEnd)
+                {
+                    if (http.State == 2)
+                    {
+                        Debug.Log(http.ResponseText);
+                        Common.episodeList = JsonUtility.FromJson<ResponseEpisodeList>(http.ResponseText);
+
+                        bool fok = false;
+                        for (int i = 0; i < Common.episodeList.episode_list.Length; i++)
+                        {
+                            if (Common.episodeList.episode_list[i].id == sound.save_listId)
+                            {
+                                fok = true;
+                                break;
+                            }
+                        }
+
+                        if (fok == true)
+                        {
+                            if (File.Exists(Path.Combine(Application.persistentDataPath, sound.save_acbFileName)) == false)
+                            {
+                                //音声未ダウンロードの場合、次へ
+                                step = STEP.API_GETEPISODE;
+                            }
+                            else
+                            {
+                                //音声ダウンロード済の場合、次へ
+                                step = STEP.API_EPIUPDATECHECK;
+                            }
+                        }
+                        else
+                        {
+                            dialogMesId = 6;
+                            step = STEP.DIALOG;
+                        }
+                    }
+                    else if (http.State == -1)
+                    {
+                        if (http.ErrorCode == 4)
+                        {
+                            //ログインできない
+                            dialogMesId = 15;
+                        }
+                        else
+                        {
+                            //API2失敗
+                            dialogMesId = 3;
+                        }
+
+                        step = STEP.DIALOG;
+                    }
+                }
+
+                break;
+            case STEP.API_GETEPISODE:
+                http.ShowIndicator();
+                StartCoroutine(http.ProcessGetEpisode(sound.save_listId));
+                step = STEP.API_GETEPISODE_;
+                break;
+            case STEP.API_GETEPISODE_:
+                if (http.ProcEnd)
+                {
+                    if (http.State == 2)
+                    {
+                        Debug.Log(http.ResponseText);
+                        // JSON形式から変換
+                        var response = JsonUtility.FromJson<ResponseEpisode>(http.ResponseText);
+
+                        Debug.Log(response.episode_file);
+
+                        for (int i = 0; i < response.episode_file.Length; i++)
+                        {
+                            Loading.AddDownloadUrl(response.episode_file[i]);
+                            Debug.Log("ダウンロード追加：" + response.episode_file[i]);
+                        }
+
+
+                        //ストーリー選択時のデータを変更
+                        sound.fContinue = false;
+                        sound.save_time = 0;
+
+
+                        //サブデータベースのストーリーデータを0にする
+                        //ストーリメニュー選択で始めるメニューを変更する為
+                        for (int i = 0; i < 9; i++)
+                        {
+                            var komaru = dbTable.SelectFromPrimaryKey(i + 1);
+                            if (komaru.initial != true)
+                            {
+                                if (komaru.save_listId == sound.save_listId)
+                                {
+                                    komaru.save_time = -5000;
+                                    dbTable.Update(komaru);
+                                }
+                            }
+                        }
+
+                        // 正常にレスポンスがあったら次を実行
+                        dialogMesId = 21;
+                        step = STEP.DIALOG;
+
+                    }
+                    else if (http.State == -1)
+                    {
+                        if (http.ErrorCode == 4)
+                        {
+                            //ログインできない
+                            dialogMesId = 15;
+                        }
+                        else
+                        {
+                            //API3失敗
+                            dialogMesId = 4;
+                        }
+
+                        step = STEP.DIALOG;
+                    }
+                }
+                break;
+            case STEP.API_EPIUPDATECHECK:
+                http.ShowIndicator();
+                StartCoroutine(http.ProcessCheckUpdateEpisode(sound.save_listId));
+                step = STEP.API_EPIUPDATECHECK_;
+                break;
+            case STEP.API_EPIUPDATECHECK_:
+                if (http.ProcEnd)
+                {
+                    if (http.State == 2)
+                    {
+                        Debug.Log(http.ResponseText);
+                        // JSON形式から変換
+                        var response = JsonUtility.FromJson<ResponseUpdateFile>(http.ResponseText);
+
+                        Debug.Log(response.update_file);
+
+                        if (response.update_file.Length > 0)
+                        {
+                            for (int i = 0; i < response.update_file.Length; i++)
+                            {
+                                Loading.AddDownloadUrl(response.update_file[i]);
+                            }
+
+                            //ストーリー選択時のデータを変更
+                            sound.fContinue = false;
+                            sound.save_time = 0;
+
+                            //サブデータベースのストーリーデータを0にする
+                            //ストーリメニュー選択で始めるメニューを変更する為
+                            for (int i = 0; i < 9; i++)
+                            {
+                                var komaru = dbTable.SelectFromPrimaryKey(i + 1);
+                                if (komaru.initial != true)
+                                {
+                                    if (komaru.save_listId == sound.save_listId)
+                                    {
+                                        komaru.save_time = -5000;
+                                        dbTable.Update(komaru);
+                                    }
+                                }
+                            }
+
+                            // エピソードに変更がある場合、次を実行
+                            dialogMesId = 21;
+                        }
+                        else if (sound.save_time == -5000)
+                        {
+                            //どこかで更新されたエピソード
+                            Debug.Log("どこかで更新されたエピソード(先頭から始める)");
+                            sound.fContinue = false;
+
+                            dialogMesId = 22;
+                        }
+                        else
+                        {
+                            //更新も取得もどこかで更新もないエピソード
+                            Debug.Log("更新も取得もどこかで更新もないエピソード(続きから始める)");
+                            Wipe.FadeOut();
+                            step = STEP.NEXT_PLAYER;
+                            break;
+                        }
+
+                        // 正常にレスポンスがあったら次を実行
+                        step = STEP.DIALOG;
+                    }
+                    else if (http.State == -1)
+                    {
+                        if (http.ErrorCode == 4)
+                        {
+                            //ログインできない
+                            dialogMesId = 15;
+                        }
+                        else
+                        {
+                            //API4失敗
+                            dialogMesId = 5;
+                        }
+
+                        step = STEP.DIALOG;
+                    }
+                }
+
+                break;
+
+            case STEP.DIALOG:
+
+                Debug.Log(Common.dialogMes[dialogMesId]);
+                switch (dialogMesId)
+                {
+                    case 2:
+                    case 3:
+                    case 4:
+                    case 5:
+                        DialogManager.Instance.SetLabel("はい", "いいえ");
+                        break;
+                    case 6:
+                        DialogManager.Instance.SetLabel("", "", "閉じる");
+                        break;
+                    case 8:
+                        DialogManager.Instance.SetLabel("設定へ", "トップへ");
+                        break;
+                    case 15:
+                        DialogManager.Instance.SetLabel("", "", "トップへ");
+                        break;
+                    case 21:
+                    case 22:
+                        DialogManager.Instance.SetLabel("", "", "はい");
+                        break;
+                }
+
+                switch (dialogMesId)
+                {
+                    case 2:
+                    case 3:
+                    case 4:
+                    case 5:
+                    case 8:
+                        DialogManager.Instance.ShowSelectDialog(Common.dialogMes[dialogMesId], (result) =>
+                        {
+                            Debug.Log(result);
+
+                            if (result == true)
+                            {
+                                se.PlaySeCommon(0, 2);
+                                switch (dialogMesId)
+                                {
+                                    case 2:
+                                        step = STEP.API_USERIAPINFO;
+                                        break;
+                                    case 3:
+                                        step = STEP.API_GETEPISODELIST;
+                                        break;
+                                    case 4:
+                                        step = STEP.API_GETEPISODE;
+                                        break;
+                                    case 5:
+                                        step = STEP.API_EPIUPDATECHECK;
+                                        break;
+                                    case 8:
+                                        Wipe.FadeOut();
+                                        step = STEP.NEXT_CONFIG;
+                                        break;
+                                }
+                            }
+                            else
+                            {
+                                se.PlaySeCommon(0, 1);
+                                switch (dialogMesId)
+                                {
+                                    case 2:
+                                    case 3:
+                                    case 4:
+                                    case 5:
+                                        touchGuard.SetActive(false);
+                                        http.HideIndicator();
+                                        step = STEP.MAIN;
+                                        break;
+                                    case 8:
+                                        Wipe.FadeOut();
+                                        step = STEP.NEXT_TOP;
+                                        break;
+                                }
+                            }
+
+                        });
+                        break;
+
+                    case 6:
+                    case 15:
+                    case 21:
+                    case 22:
+                        DialogManager.Instance.ShowSubmitDialog(Common.dialogMes[dialogMesId], (result) =>
+                        {
+                            se.PlaySeCommon(0, 2);
+
+                            switch (dialogMesId)
+                            {
+                                case 6:
+                                    touchGuard.SetActive(false);
+                                    bookmark[bmarkNo - 1].GetComponent<BookmarkData>().Clear();
+                                    var komaru = dbTable.SelectFromPrimaryKey(10);
+                                    komaru.id = bmarkNo;
+                                    dbTable.Update(komaru);
+                                    http.HideIndicator();
+                                    step = STEP.MAIN;
+                                    break;
+                                case 15:
+                                    Wipe.FadeOut();
+                                    step = STEP.NEXT_TOP;
+                                    break;
+                                case 21:
+                                case 22:
+                                    Wipe.FadeOut();
+                                    step = STEP.NEXT_PLAYER;
+                                    break;
+                            }
+                        });
+                        break;
+                }
+
+                step = STEP.DIALOG_;
+                break;
+            case STEP.DIALOG_:
+                break;
+        }
+    }
+
+    public void OnClick_MENU()
+    {
+        EventSystem.current.enabled = false;
+        se.PlaySeCommon(0, 2);
+        Wipe.FadeOut();
+        step = STEP.MENU;
+    }
+
+    public void OnClick_BMARK(int no)
+    {
+        if (bookmark[no - 1].GetComponent<BookmarkData>().isConfigured())
+        {
+            bmarkNo = no;
+
+            Debug.Log("栞番号：" + bmarkNo);
+            ComepUserData komaru = dbTable.SelectFromPrimaryKey(bmarkNo);
+
+            // player用のサウンドをセット
+            sound.fContinue = true;
+            sound.SetDBSaveData(komaru);
+
+            // 入力遮断パネル表示
+            touchGuard.SetActive(true);
+
+            //ダウンロード状態をチェック
+            step = STEP.API_USERIAPINFO;
+
+            // 音声再生
+            switch (bmarkNo)
+            {
+                case 1:
+                    pb = voice.PlayVoiceCommon(0, 2);
+                    break;
+                case 2:
+                    pb = voice.PlayVoiceCommon(0, 3);
+                    break;
+                case 3:
+                    pb = voice.PlayVoiceCommon(0, 4);
+                    break;
+                case 4:
+                    pb = voice.PlayVoiceCommon(0, 5);
+                    break;
+                case 5:
+                    pb = voice.PlayVoiceCommon(0, 6);
+                    break;
+                case 6:
+                    pb = voice.PlayVoiceCommon(0, 7);
+                    break;
+                case 7:
+                    pb = voice.PlayVoiceCommon(0, 8);
+                    break;
+                case 8:
+                    pb = voice.PlayVoiceCommon(0, 9);
+                    break;
+            }
+        }
+    }
+}

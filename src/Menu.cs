@@ -1,0 +1,661 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.SceneManagement;
+using UnityEngine.EventSystems;
+using System;
+using System.IO;
+
+public class Menu : MonoBehaviour
+{
+	private SeManager se;
+	private SoundPlayer sound;
+	private ComepUserTable dbTable;
+	private HttpRequestManager http;
+	public GameObject touchGuard;
+	public GameObject[] invalidButton;
+	private int dialogMesId;
+	private bool branchProc;
+
+	private enum STEP
+	{
+		INIT = 0,
+		API_USERIAPINFO,
+		API_USERIAPINFO_,
+		API_GETEPISODELIST,
+		API_GETEPISODELIST_,
+		API_GETEPISODE,
+		API_GETEPISODE_,
+		API_EPIUPDATECHECK,
+		API_EPIUPDATECHECK_,
+		MAIN,
+		MAIN_,
+		NEXT_PLAYER,
+		NEXT_SCENARIO,
+		NEXT_BOOKMARK,
+		NEXT_OPTION,
+		NEXT_CONFIG,
+		NEXT_TOP,
+		DIALOG,
+		DIALOG_
+	}
+
+	private STEP step;
+
+	void Start()
+	{
+		Loading.ClearBeforeLevelName();
+
+		se = SeManager.Instance;
+		sound = SoundPlayer.Instance;
+		dbTable = MyDatabase.Instance.GetComepUserTable();
+		http = HttpRequestManager.Instance;
+		touchGuard.SetActive(true);
+		branchProc = false;
+	}
+
+	void Update()
+	{
+		switch (step)
+		{
+			case STEP.INIT:
+				Debug.Log(DateTime.Now);
+				step = STEP.API_USERIAPINFO;
+				break;
+
+			case STEP.API_USERIAPINFO:
+				http.ShowIndicator();
+				StartCoroutine(http.ProcessGetIAPInfo());
+				step = STEP.API_USERIAPINFO_;
+				break;
+
+			case STEP.API_USERIAPINFO_:
+				if (http.ProcEnd == true)
+				{
+					if (http.State == 2)
+					{
+						Debug.Log(http.ResponseText);
+						ResponseSubscribe iapInfo = JsonUtility.FromJson<ResponseSubscribe>(http.ResponseText);
+						bool pbefSub = UserData.Subscriber == "YES" ? true : false;	// 事前課金ユーザー
+						UserData.Subscriber = iapInfo.user_status.subscribe == true ? "YES" : "NO";
+						UserData.Save();
+						if (branchProc == true)
+						{
+							if (pbefSub == true && iapInfo.user_status.subscribe == false)
+							{
+								dialogMesId = 8;
+								step = STEP.DIALOG;
+							}
+							else if (sound.save_listId == 0)
+							{
+								Debug.Log("続きから：プロローグ");
+								if (sound.save_playendf == true)
+								{
+									Debug.Log("続きから：プロローグの次の話");
+									step = STEP.API_GETEPISODELIST;
+								}
+								else
+								{
+									Wipe.FadeOut();
+									step = STEP.NEXT_PLAYER;
+								}
+							}
+							else
+							{
+								Debug.Log("続きから：プロローグ以外");
+								step = STEP.API_GETEPISODELIST;
+							}
+						}
+						else
+						{
+							if (pbefSub == true && iapInfo.user_status.subscribe == false)
+							{
+								dialogMesId = 8;
+								step = STEP.DIALOG;
+							}
+							else
+							{
+								touchGuard.SetActive(false);
+								if (Common.SUBSCRIBERDEBUGFLAG == false)
+								{
+									if (UserData.Subscriber == "NO")
+									{
+										for (int i = 0; i < invalidButton.Length; i++)
+										{
+											invalidButton[i].GetComponent<Button>().interactable = false;
+										}
+									}
+								}
+								ComepUserData userData = dbTable.SelectFromPrimaryKey(9);
+								if (userData.initial == true)
+								{
+									invalidButton[0].GetComponent<Button>().interactable = false;
+								}
+								http.HideIndicator();
+								Wipe.FadeIn();
+								step = STEP.MAIN;
+							}
+						}
+					}
+					else if (http.State == -1)
+					{
+						if (http.ErrorCode == 4)
+						{
+							dialogMesId = 15;
+							step = STEP.DIALOG;
+						}
+						else
+						{
+							dialogMesId = 2;
+							step = STEP.DIALOG;
+						}
+					}
+				}
+				break;
+
+			case STEP.API_GETEPISODELIST:
+				http.ShowIndicator();
+				StartCoroutine(http.ProcessGetEpisodeList());
+				step = STEP.API_GETEPISODELIST_;
+				break;
+
+			case STEP.API_GETEPISODELIST_:
+				if (http.ProcEnd == true)
+				{
+					if (http.State == 2)
+					{
+						Debug.Log(http.ResponseText);
+						Common.episodeList = JsonUtility.FromJson<ResponseEpisodeList>(http.ResponseText);
+						bool filter = false;
+						int fil = 0;
+						for (int i = 0; i < Common.episodeList.episode_list.Length; i++)
+						{
+							if (Common.episodeList.episode_list[i].id == sound.save_listId)
+							{
+								filter = true;
+								fil = i;
+								break;
+							}
+						}
+						if (sound.save_listId == 0)
+						{
+							Debug.Log("プロローグのデータなのでエピソードリストの先頭要素(一番古い話)を設定します");
+							filter = true;
+							fil = -1;
+						}
+						if (filter == true)
+						{
+							if (sound.save_playendf == true)
+							{
+								Debug.Log("セーブしてあるエピソードの再生が終了。次のエピソードを検索");
+								if (fil == Common.episodeList.episode_list.Length - 1)
+								{
+									Debug.Log("このエピソードが最新話");
+									sound.fNewEpisode = true;
+									sound.fContinue = false;
+									if (fil == -1)
+									{
+										Debug.Log("プロローグが最新話");
+										Wipe.FadeOut();
+										step = STEP.NEXT_PLAYER;
+										break;
+									}
+								}
+								else
+								{
+                                    Debug.Log("このエピソードは最新話ではない");
+                                    sound.fNewEpisode = false;
+									sound.fContinue = false;
+									sound.save_listId = Common.episodeList.episode_list[fil + 1].id;
+									sound.save_type = Common.episodeList.episode_list[fil + 1].type;
+									sound.save_acbFileName = Common.episodeList.episode_list[fil + 1].voice_file;
+									sound.save_title = Common.episodeList.episode_list[fil + 1].title;
+								}
+							}
+							if (File.Exists(Path.Combine(Application.persistentDataPath, sound.save_acbFileName)) == false)
+							{
+								//未取得のプロローグの場合、ここを通る
+								step = STEP.API_GETEPISODE;
+							}
+							else
+							{
+								step = STEP.API_EPIUPDATECHECK;
+							}
+						}
+						else
+						{
+							dialogMesId = 6;
+							step = STEP.DIALOG;
+						}
+					}
+					else if (http.State == -1)
+					{
+						if (http.ErrorCode == 4)
+						{
+							dialogMesId = 15;
+							step = STEP.DIALOG;
+						}
+						else
+						{
+							dialogMesId = 3;
+							step = STEP.DIALOG;
+						}
+					}
+				}
+				break;
+
+			case STEP.API_GETEPISODE:
+				http.ShowIndicator();
+				StartCoroutine(http.ProcessGetEpisode(sound.save_listId));
+				step = STEP.API_GETEPISODE_;
+				break;
+
+			case STEP.API_GETEPISODE_:
+				if (http.ProcEnd == true)
+				{
+					if (http.State == 2)
+					{
+						Debug.Log(http.ResponseText);
+						ResponseEpisode epDetail = JsonUtility.FromJson<ResponseEpisode>(http.ResponseText);
+						Debug.Log(epDetail.episode_file);
+						for (int i = 0; i < epDetail.episode_file.Length; i++)
+						{
+							Loading.AddDownloadUrl(epDetail.episode_file[i]);
+							Debug.Log("ダウンロード追加：" + epDetail.episode_file[i]);
+						}
+						sound.fContinue = false;
+						sound.save_time = 0;
+						for (int i = 0; i < 9; i++)
+						{
+							ComepUserData d = dbTable.SelectFromPrimaryKey(i + 1);
+							if (d.initial == false)
+							{
+								if (d.save_listId == sound.save_listId)
+								{
+									d.save_time = -5000;
+									dbTable.Update(d);
+								}
+							}
+						}
+						dialogMesId = 21;
+						step = STEP.DIALOG;
+					}
+					else if (http.State == -1)
+					{
+						if (http.ErrorCode == 4)
+						{
+							dialogMesId = 15;
+							step = STEP.DIALOG;
+						}
+						else
+						{
+							dialogMesId = 4;
+							step = STEP.DIALOG;
+						}
+					}
+				}
+				break;
+
+			case STEP.API_EPIUPDATECHECK:
+				http.ShowIndicator();
+				StartCoroutine(http.ProcessCheckUpdateEpisode(sound.save_listId));
+				step = STEP.API_EPIUPDATECHECK_;
+				break;
+
+			case STEP.API_EPIUPDATECHECK_:
+				if (http.ProcEnd == true)
+				{
+					if (http.State == 2)
+					{
+						Debug.Log(http.ResponseText);
+						ResponseUpdateFile update = JsonUtility.FromJson<ResponseUpdateFile>(http.ResponseText);
+						Debug.Log(update.update_file);
+						if (update.update_file.Length > 0)
+						{
+							for (int i = 0; i < update.update_file.Length; i++)
+							{
+								Loading.AddDownloadUrl(update.update_file[i]);
+							}
+							sound.fContinue = false;
+							sound.save_time = 0;
+							for (int i = 0; i < 9; i++)
+							{
+								ComepUserData d = dbTable.SelectFromPrimaryKey(i + 1);
+								if (d.initial == false)
+								{
+									if (d.save_listId == sound.save_listId)
+									{
+										d.save_time = -5000;
+										dbTable.Update(d);
+									}
+								}
+							}
+							dialogMesId = 21;
+							step = STEP.DIALOG;
+							break;
+						}
+						if (sound.save_time == -5000)
+						{
+							Debug.Log("どこかで更新されたエピソード(先頭から始める)");
+							sound.fContinue = false;
+							dialogMesId = 22;
+							step = STEP.DIALOG;
+						}
+						else
+						{
+							Debug.Log("更新も取得もどこかで更新もないエピソード(続きから始める)");
+							Wipe.FadeOut();
+							step = STEP.NEXT_PLAYER;
+						}
+					}
+					else if (http.State == -1)
+					{
+						if (http.ErrorCode == 4)
+						{
+							dialogMesId = 15;
+							step = STEP.DIALOG;
+						}
+						else
+						{
+							dialogMesId = 5;
+							step = STEP.DIALOG;
+						}
+					}
+				}
+				break;
+			
+			case STEP.DIALOG:
+				Debug.Log(Common.dialogMes[dialogMesId]);
+				switch (dialogMesId)
+				{
+				case 2:
+					DialogManager.Instance.SetLabel("はい", "トップへ", "");
+					break;
+				case 3:
+				case 4:
+				case 5:
+					DialogManager.Instance.SetLabel("はい", "いいえ", "");
+					break;
+				case 6:
+					DialogManager.Instance.SetLabel("", "", "閉じる");
+					break;
+				case 8:
+					DialogManager.Instance.SetLabel("設定へ", "閉じる", "");
+					break;
+				case 15:
+					DialogManager.Instance.SetLabel("", "", "トップへ");
+					break;
+				case 21:
+				case 22:
+					DialogManager.Instance.SetLabel("", "", "はい");
+					break;
+				}
+				switch (dialogMesId)
+				{
+				case 2:
+				case 3:
+				case 4:
+				case 5:
+				case 8:
+					DialogManager.Instance.ShowSelectDialog(Common.dialogMes[dialogMesId], (bool result) => {
+						Debug.Log(result);
+						if (result == true)
+						{
+							se.PlaySeCommon(0, 2);
+							switch (dialogMesId)
+							{
+							case 2:
+								step = STEP.API_USERIAPINFO;
+								break;
+							case 3:
+								step = STEP.API_GETEPISODELIST;
+								break;
+							case 4:
+								step = STEP.API_GETEPISODE;
+								break;
+							case 5:
+								step = STEP.API_EPIUPDATECHECK;
+								break;
+							case 8:
+								if (branchProc == true)
+								{
+									Wipe.FadeOut();
+									step = STEP.NEXT_CONFIG;
+								}
+								else
+								{
+									Loading.SetLevelName("Config", false);
+									SceneManager.LoadScene("Loading");
+								}
+								http.HideIndicator();
+								break;
+							}
+						}
+						else
+						{
+							se.PlaySeCommon(0, 1);
+							switch (dialogMesId)
+							{
+							case 2:
+								http.HideIndicator();
+								Loading.SetLevelName("Top", false);
+								SceneManager.LoadScene("Loading");
+								break;
+							case 3:
+							case 4:
+							case 5:
+								http.HideIndicator();
+								touchGuard.SetActive(false);
+								step = STEP.MAIN;
+								break;
+							case 8:
+								touchGuard.SetActive(false);
+								if (Common.SUBSCRIBERDEBUGFLAG == false)
+								{
+									if (UserData.Subscriber == "NO")
+									{
+										for (int i = 0; i < invalidButton.Length; i++)
+										{
+											invalidButton[i].GetComponent<Button>().interactable = false;
+										}
+									}
+								}
+								http.HideIndicator();
+								if (branchProc == true)
+								{
+									step = STEP.MAIN;
+								}
+								else
+								{
+									Wipe.FadeIn();
+									step = STEP.MAIN;
+								}
+								break;
+							}
+						}
+					});
+					break;
+				case 6:
+				case 15:
+				case 21:
+				case 22:
+					DialogManager.Instance.ShowSubmitDialog(Common.dialogMes[dialogMesId], (bool result) => {
+						se.PlaySeCommon(0, 2);
+						switch (dialogMesId)
+						{
+						case 6:
+							touchGuard.SetActive(false);
+							invalidButton[0].GetComponent<Button>().interactable = false;
+							ComepUserData p = dbTable.SelectFromPrimaryKey(10);
+							p.id = 9;
+							dbTable.Update(p);
+							http.HideIndicator();
+							step = STEP.MAIN;
+							break;
+						case 15:
+							if (branchProc == true)
+							{
+								Wipe.FadeOut();
+								step = STEP.NEXT_TOP;
+							}
+							else
+							{
+								Loading.SetLevelName("Top", false);
+								SceneManager.LoadScene("Loading");
+							}
+							http.HideIndicator();
+							break;
+						case 21:
+						case 22:
+							Wipe.FadeOut();
+							step = STEP.NEXT_PLAYER;
+							break;
+						}
+					});
+					break;
+				}
+				step = STEP.DIALOG_;
+				break;
+			
+			case STEP.DIALOG_:
+				break;
+			
+			case STEP.MAIN:
+				if (Application.platform == RuntimePlatform.Android // Android版
+					&& Input.GetKeyDown(KeyCode.Escape)) // 戻るボタン
+				{
+					DialogManager.Instance.SetLabel("OK", "キャンセル", "");
+					DialogManager.Instance.ShowSelectDialog(Common.dialogMes[26], (bool result) => {
+						if (result == true)
+						{
+							se.PlaySeCommon(0, 2);
+							Application.Quit(); // アプリ終了
+						}
+						else
+						{
+							se.PlaySeCommon(0, 1);
+						}
+						step = STEP.MAIN_;
+					});
+				}
+				break;
+
+			case STEP.MAIN_:
+				step = STEP.MAIN;
+				break;
+
+			case STEP.NEXT_PLAYER:
+				http.HideIndicator();
+				if (Wipe.IsEnd() == true)
+				{
+					Loading.SetLevelName("Player", false);
+					SceneManager.LoadScene("Loading");
+				}
+				break;
+
+			case STEP.NEXT_SCENARIO:
+				if (Wipe.IsEnd() == true)
+				{
+					Loading.SetLevelName("Scenario", false);
+					SceneManager.LoadScene("Loading");
+				}
+				break;
+
+			case STEP.NEXT_BOOKMARK:
+				if (Wipe.IsEnd() == true)
+				{
+					Loading.SetLevelName("Bookmark", false);
+					SceneManager.LoadScene("Loading");
+				}
+				break;
+
+			case STEP.NEXT_OPTION:
+				if (Wipe.IsEnd() == true)
+				{
+					Loading.SetLevelName("Option", false);
+					SceneManager.LoadScene("Loading");
+				}
+				break;
+
+			case STEP.NEXT_CONFIG:
+				http.HideIndicator();
+				if (Wipe.IsEnd() == true)
+				{
+					Loading.SetLevelName("Config", false);
+					SceneManager.LoadScene("Loading");
+				}
+				break;
+
+			case STEP.NEXT_TOP:
+				http.HideIndicator();
+				if (Wipe.IsEnd() == true)
+				{
+					Loading.SetLevelName("Top", false);
+					SceneManager.LoadScene("Loading");
+				}
+				break;
+		}
+	}
+
+	public void OnClick_START()
+	{
+		EventSystem.current.enabled = false;
+		sound.fContinue = false;
+		sound.fNewEpisode = false;
+		sound.save_acbFileName = "prologue_cue.acb";
+		sound.save_listId = 0;
+		sound.save_type = 1;
+		sound.save_title = "00話";
+		se.PlaySeCommon(0, 2);
+		touchGuard.SetActive(true);
+		Wipe.FadeOut();
+		step = STEP.NEXT_PLAYER;
+	}
+
+	public void OnClick_SCENARIO()
+	{
+		EventSystem.current.enabled = false;
+		se.PlaySeCommon(0, 2);
+		Wipe.FadeOut();
+		step = STEP.NEXT_SCENARIO;
+	}
+
+	public void OnClick_CONTINUE()
+	{
+		se.PlaySeCommon(0, 2);
+		ComepUserData d = dbTable.SelectFromPrimaryKey(9);
+		sound.fContinue = true;
+		sound.SetDBSaveData(d);
+		touchGuard.SetActive(true);
+		branchProc = true;
+		step = STEP.API_USERIAPINFO;
+	}
+
+	public void OnClick_BOOKMARK()
+	{
+		EventSystem.current.enabled = false;
+		se.PlaySeCommon(0, 2);
+		Wipe.FadeOut();
+		step = STEP.NEXT_BOOKMARK;
+	}
+
+	public void OnClick_OPTION()
+	{
+		EventSystem.current.enabled = false;
+		se.PlaySeCommon(0, 2);
+		Wipe.FadeOut();
+		step = STEP.NEXT_OPTION;
+	}
+
+	public void OnClick_CONFIG()
+	{
+		EventSystem.current.enabled = false;
+		se.PlaySeCommon(0, 2);
+		Wipe.FadeOut();
+		step = STEP.NEXT_CONFIG;
+	}
+
+	public void OnClick_PREFSDELETE()
+	{
+		UserData.DeleteAll();
+	}
+}
