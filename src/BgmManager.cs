@@ -44,9 +44,9 @@ public class BgmManager : SingletonMonoBehaviour<BgmManager>
 		cmnPlayer = new CriAtomExPlayer();
 		cfgPlayer = new CriAtomExPlayer();
 
-		// Both players start at half of the stored SeVolume.
-		SetBgmVolCommon(UserData.SeVolume *0.5f);
-		SetBgmVolConfing(UserData.SeVolume *0.5f);
+		// Both players start at half of the stored BgmVolume.
+		SetBgmVolCommon(UserData.BgmVolume *0.5f);
+		SetBgmVolConfing(UserData.BgmVolume *0.5f);
 	}
 
 	void OnDestroy()

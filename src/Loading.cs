@@ -85,7 +85,7 @@ public class Loading : MonoBehaviour
 		before.Clear();
 	}
 
-	public static void StackBeforeLevelName(string[] name)
+	public static void StackBeforeLevelName(params string[] name)
 	{
 		for (int i = 0; i < name.Length; i++)
 		{

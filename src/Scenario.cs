@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using UnityEngine.Purchasing;
 using NendUnityPlugin.AD;
 using UnityEngine.SceneManagement;
-using UnityEngine.Networking;
 
 
 public class Scenario : MonoBehaviour

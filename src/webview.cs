@@ -34,7 +34,7 @@ public class Webview : MonoBehaviour {
 		//端末のアスペクト比を取得
 		float deviceAspect = (float) Screen.width / (float) Screen.height;
 		//設計のアスペクト比を取得
-		float baseAspect = (float) Util.SCREEN_WIDTH / (float) Util.SCREEN_HEIGHT;
+		float baseAspect = (float) Common.GAME_W / (float) Common.GAME_H;
 		//両者を割って比率を算出
 		float expansionAspect = deviceAspect/ baseAspect;
 
