@@ -41,6 +41,22 @@ public class Common
 	public const int PURCHASE_STATUS_CHKID_SUCCESS = 8;
 	public const int PURCHASE_STATUS_CHKID_FAILED = 9;
 	public static int purchaseStatus = PURCHASE_STATUS_NONE;
+	// Top が比較に使う名前（値は上の定数）
+	public static class PURCHASE_TYPE
+	{
+		public const int NONE = PURCHASE_TYPE_NONE;
+	}
+	public static class PURCHASE_STATUS
+	{
+		public const int NONE = PURCHASE_STATUS_NONE;
+		public const int PURCHASING = PURCHASE_STATUS_PURCHASING;
+		public const int RECEIPT = PURCHASE_STATUS_RECEIPT;
+		public const int FAILED = PURCHASE_STATUS_FAILED;
+		public const int NO_RECEIPT = PURCHASE_STATUS_HTTPERR;
+		public const int ALREADY_MEMBER = PURCHASE_STATUS_HISTORY_NONE;		// ダイアログ17
+		public const int ALREADY_REGISTERED = PURCHASE_STATUS_CHKID_SUCCESS;	// ダイアログ19
+		public const int REQUEST_FAILED = PURCHASE_STATUS_CHKID_FAILED;		// ダイアログ18
+	}
 
     public const int REGISTERERROR = 0;					// ユーザー登録エラー
     public const int LOGINERROR = 1;					// ログインエラー
