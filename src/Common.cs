@@ -138,6 +138,27 @@ public class Common
 
 	public static int player_st = PLAYERST_PLAYING;
 
+	//	サウンド番号（SeManagerのacb番号とキュー番号）
+	public enum SOUND
+	{
+		YESNO = 0,
+	}
+	public enum SOUNDYN
+	{
+		NO = 1,
+		YES = 2,
+	}
+
+	//	ボイス番号（VoiceManagerのacb番号とキュー番号）
+	public enum VOICE
+	{
+		BANNERCLICK = 0,		//	VoiceManager.ACB_CHARACTERVOICE
+	}
+	public enum VOICECHAR
+	{
+		BANNER = 10,			//	VoiceManager.CHAR_URGEDMEMBER
+	}
+
 	public static readonly DateTime dtUnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
 	public static long GetUnixTime() {
