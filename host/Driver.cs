@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using StandIn;
@@ -117,14 +118,13 @@ namespace Host
 			{
 				if (go != null && go.activeInHierarchy) list.Add(go);
 			}
-			list.Sort((a, b) => Layer(b).CompareTo(Layer(a)));
-			return list;
+			return list.OrderBy(Layer).ToList();
 		}
 
 		public static string Tap(string name)
 		{
 			GameObject target = null;
-			foreach (GameObject go in Shown())
+			foreach (GameObject go in Enumerable.Reverse(Shown()))
 			{
 				if (go.GetComponent<Button>() != null && NameOf(go) == name)
 				{
@@ -200,9 +200,7 @@ namespace Host
 			sb.Append("scenes: ").Append(string.Join(", ", Engine.loadedScenes.ToArray()));
 			if (EventSystem.current == null || !EventSystem.current.enabled) sb.Append(" (input off)");
 			sb.Append('\n');
-			List<GameObject> shown = Shown();
-			shown.Reverse();
-			foreach (GameObject go in shown)
+			foreach (GameObject go in Shown())
 			{
 				Button button = go.GetComponent<Button>();
 				Slider slider = go.GetComponent<Slider>();

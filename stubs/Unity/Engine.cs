@@ -11,6 +11,8 @@ using System.Diagnostics;
 using System.Reflection;
 using UnityEngine;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Host")]
+
 namespace StandIn
 {
 	public static class Engine

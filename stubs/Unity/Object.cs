@@ -143,6 +143,16 @@ namespace UnityEngine
 			return null;
 		}
 
+		public T[] GetComponents<T>()
+		{
+			List<T> list = new List<T>();
+			foreach (Component c in components)
+			{
+				if (c is T) list.Add((T)(object)c);
+			}
+			return list.ToArray();
+		}
+
 		public T GetComponentInChildren<T>()
 		{
 			T[] all = GetComponentsInChildren<T>(true);
