@@ -123,6 +123,13 @@ namespace Host
 
 		public static string Tap(string name)
 		{
+			string result = null;
+			Engine.Frame(() => result = Press(name));
+			return result;
+		}
+
+		static string Press(string name)
+		{
 			GameObject target = null;
 			foreach (GameObject go in Enumerable.Reverse(Shown()))
 			{
@@ -153,7 +160,6 @@ namespace Host
 				Engine.Report(ex);
 			}
 			Trigger(target, EventTriggerType.PointerClick);
-			Engine.Frame();
 			return "tapped " + name;
 		}
 
@@ -181,13 +187,19 @@ namespace Host
 
 		public static string Slide(string name, float value)
 		{
+			string result = null;
+			Engine.Frame(() => result = Move(name, value));
+			return result;
+		}
+
+		static string Move(string name, float value)
+		{
 			foreach (GameObject go in Shown())
 			{
 				Slider slider = go.GetComponent<Slider>();
 				if (slider == null || go.name != name) continue;
 				if (EventSystem.current == null || !EventSystem.current.enabled) return "refused: input is off";
 				slider.value = value;
-				Engine.Frame();
 				return name + " = " + slider.value.ToString("0.00", CultureInfo.InvariantCulture);
 			}
 			return "no slider " + name;

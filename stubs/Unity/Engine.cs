@@ -230,8 +230,13 @@ namespace StandIn
 			return mb != null && mb.enabled && mb.gameObject.activeInHierarchy;
 		}
 
-		/// <summary>One frame: Start where due, Update, coroutines, then the scene loads asked for.</summary>
 		public static void Frame()
+		{
+			Frame(null);
+		}
+
+		/// <summary>One frame: Start where due, the input (taps reach buttons as the EventSystem's Update would), Update, coroutines, then the scene loads asked for.</summary>
+		public static void Frame(Action input)
 		{
 			double now = clock.Elapsed.TotalSeconds;
 			if (lastFrame >= 0)
@@ -255,14 +260,8 @@ namespace StandIn
 			keysNext.Clear();
 			Input.touches = touchQueue.Count > 0 ? touchQueue.Dequeue() : new Touch[0];
 
-			foreach (MonoBehaviour mb in Behaviours())
-			{
-				if (Live(mb) && !mb.started)
-				{
-					mb.started = true;
-					Call(mb, "Start");
-				}
-			}
+			StartDue();
+			if (input != null) input();
 			foreach (MonoBehaviour mb in Behaviours())
 			{
 				if (Live(mb) && mb.started) Call(mb, "Update");
@@ -276,6 +275,20 @@ namespace StandIn
 			List<Action> todo = new List<Action>(pending);
 			pending.Clear();
 			foreach (Action a in todo) a();
+			// Nothing can happen between two frames, so what the next frame would start first is started now.
+			StartDue();
+		}
+
+		static void StartDue()
+		{
+			foreach (MonoBehaviour mb in Behaviours())
+			{
+				if (Live(mb) && !mb.started)
+				{
+					mb.started = true;
+					Call(mb, "Start");
+				}
+			}
 		}
 
 		/// <summary>Runs frames for the given seconds of real time.</summary>
