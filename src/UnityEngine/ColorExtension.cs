@@ -9,7 +9,7 @@ public static class ColorExtension
 	{
         float min = Mathf.Min(c.r, c.g, c.b);
         float max = Mathf.Max(c.r, c.g, c.b);
-        if (max == 0) return 0;
+        if (max == min) return 0;
 
         // RGB->HSV
         float h = 0;
