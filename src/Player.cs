@@ -509,7 +509,7 @@ public class Player : MonoBehaviour
         //  エピソードリスト一覧更新
         case STEP.API_GETEPISODELIST:
 		    http.ShowIndicator();
-            StartCoroutine(http.GetEpisodeList());
+            StartCoroutine(http.ProcessGetEpisodeList());
             step = STEP.API_GETEPISODELIST_;
             break;
         case STEP.API_GETEPISODELIST_:

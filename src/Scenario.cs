@@ -168,7 +168,7 @@ public class Scenario : MonoBehaviour
 			case STEP.API_GETEPISODELIST:
 			{
 				http.ShowIndicator();
-				StartCoroutine(http.GetEpisodeList());
+				StartCoroutine(http.ProcessGetEpisodeList());
 				
 				step = STEP.API_GETEPISODELIST_;
 				
