@@ -16,6 +16,8 @@ namespace Host
 	{
 		/// <summary>Full-screen panels that block the taps of their screen and of the screens below.</summary>
 		public static readonly List<GameObject> guards = new List<GameObject>();
+		/// <summary>Gray covers, each blocking the taps of the one button it lies on.</summary>
+		public static readonly List<GameObject> covers = new List<GameObject>();
 		/// <summary>Pictures that look names (logos, gray covers, the banner...).</summary>
 		public static readonly List<GameObject> pictures = new List<GameObject>();
 
@@ -209,7 +211,8 @@ namespace Host
 			GameObject play = Button("Button_play", root, s.OnClick_PLAY, "再生", false);
 			GameObject stop = Button("Button_stop", root, s.OnClick_STOP, "停止");
 			s.playStop = new[] { play, stop };
-			s.grayButton = new[] { Picture("gray_prevblock", root, false), Picture("gray_nextblock", root, false) };
+			s.grayButton = new[] { Picture("gray", prev, false), Picture("gray", next, false) };
+			covers.AddRange(s.grayButton);
 			s.choiceBg = Picture("choiceBg", root, false);
 			s.choices = new[] { Button("Button_choice0", root, () => s.OnClick_CHOICE(0), "", false), Button("Button_choice1", root, () => s.OnClick_CHOICE(1), "", false) };
 			GameObject banner = Picture("banner", root);
@@ -226,7 +229,9 @@ namespace Host
 		public static void WinBookmark()
 		{
 			WinBookmark s = Canvas(false).AddComponent<WinBookmark>();
+			// The window lies over Player: its buttons take the taps, Player's below do not.
 			s.win = Obj("win", s.gameObject);
+			guards.Add(s.win);
 			s.bookmark = Slots(s.win, "Button_bookmark", s.OnClick_BOOKMARK);
 			Button("Button_panel", s.win, s.Deselect_PANEL, "閉じる");
 			s.touchGuard = Guard(s.gameObject);

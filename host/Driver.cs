@@ -34,6 +34,7 @@ namespace Host
 			}
 			started = true;
 			Build.guards.Clear();
+			Build.covers.Clear();
 			Build.pictures.Clear();
 			Build.Register();
 			Build.Persistent();
@@ -94,6 +95,10 @@ namespace Host
 
 		static GameObject BlockedBy(GameObject target)
 		{
+			foreach (GameObject c in Build.covers)
+			{
+				if (c != null && c.activeInHierarchy && c.transform.parent == target.transform) return c;
+			}
 			int layer = Layer(target);
 			foreach (GameObject g in Build.guards)
 			{

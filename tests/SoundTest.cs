@@ -132,7 +132,8 @@ public class SoundTest
 			long t = Sound.GetTime();
 			s.Do("wait 0.5");
 			Assert.Equal(t, Sound.GetTime());
-			Assert.Contains("picture gray_nextblock", s.Look());
+			Assert.Contains("button Button_nextblock \"次へ\" (covered)", s.Look());
+			Assert.StartsWith("refused", s.Do("tap Button_prevblock"));
 			s.Tap("Button_play");
 			Assert.Equal(1, Sound.GetPlayStatus());
 			s.Tap("Button_storytop");
