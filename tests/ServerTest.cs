@@ -319,6 +319,7 @@ public class ServerTest
 			Playing(s, "ep01_cue.acb");
 			s.Tap("Button_bookmark");
 			s.Tap("Button_bookmark1");
+			s.Do("wait 0.5");
 			s.Tap("Button_panel");
 			s.Tap("Button_menu");
 			s.Tap("Button_bookmark");
