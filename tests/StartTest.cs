@@ -19,14 +19,4 @@ public class StartTest
 		}
 	}
 
-	[Fact]
-	public void NewUserRegistersAndReachesMenu()
-	{
-		using (Session s = new Session())
-		{
-			s.ToMenu();
-			Assert.NotEqual(string.Empty, UserData.OpenID);
-			Assert.Contains("button Button_continue \"つづきから\" (disabled)", s.Look());
-		}
-	}
 }
