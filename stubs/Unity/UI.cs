@@ -118,8 +118,7 @@ namespace UnityEngine.UI
 
 	public class CanvasScaler : Behaviour
 	{
-		public Vector2 referenceResolution = new Vector2(Common_W, Common_H);
+		public Vector2 referenceResolution = new Vector2(640, 1136);
 		public float scaleFactor = 1.0f;
-		const float Common_W = 640, Common_H = 1136;
 	}
 }
