@@ -1041,6 +1041,15 @@ public class Player : MonoBehaviour
 		selectAns						= -1;
 		selectAnsEnd					= -1;
 		nowBlock						= 0;
+		silentMode						= false;
+		tmp_save_time					= -1;
+
+		//	選択肢の非表示
+		for(int i = 0; i < choices.Length; i++) {
+			choices[i].SetActive(false);
+		}
+		selectBtnMode					= false;
+		choiceBg.SetActive(false);
 
 		sound.SetStartTime(0);
 		sound.Play();

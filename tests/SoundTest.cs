@@ -138,6 +138,20 @@ public class SoundTest
 			Assert.Equal(1, Sound.GetPlayStatus());
 			s.Tap("Button_storytop");
 			Ok(s, Played(s, 0));
+
+			// From the top while stopped at the choice: no choice, and a pause saves block 0, until the choice comes again.
+			Ok(s, s.Until(() => Sound.GetStatus() == CriAtomExPlayer.Status.Stop));
+			s.log.Clear();
+			s.Tap("Button_storytop");
+			Ok(s, Played(s, 0));
+			Assert.DoesNotContain("Button_choice0", s.Look());
+			s.Do("pause");
+			ComepUserData d = Slot(9);
+			Ok(s, !d.save_silentMode && d.save_time < 2000);
+			s.Do("resume");
+			Ok(s, s.UntilShows("button Button_choice0"));
+			Ok(s, s.Until(() => Sound.GetStatus() == CriAtomExPlayer.Status.Stop));
+			Assert.InRange(Sound.GetTime(), 4000, 4500);
 		}
 	}
 

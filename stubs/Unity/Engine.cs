@@ -306,6 +306,8 @@ namespace StandIn
 		public static void Quit()
 		{
 			foreach (MonoBehaviour mb in Behaviours()) if (mb != null) Call(mb, "OnApplicationQuit");
+			// Unity writes PlayerPrefs to disk when the app quits.
+			PlayerPrefs.Save();
 			HasQuit = true;
 		}
 
