@@ -116,7 +116,7 @@ public class Common
 		"アプリケーションを終了します。\nよろしいですか?"};
 
 
-    public const string SERVER_URL = "http://api.viewer.example";
+    public const string SERVER_URL = "https://api.viewer.example";
     public const string SERVER_VERSION = "v1";
     public const string API_BASEURL = SERVER_URL + "/" + SERVER_VERSION + "/";
     public const string API_POST_REGISTERUSER = API_BASEURL + "users";

@@ -109,7 +109,14 @@ public class HttpRequestManager : SingletonMonoBehaviour<HttpRequestManager>{
 				}
 				else{
 					Debug.Log("HTTP POST NG RESPONSE:" + www.text);
-					APIError error = JsonUtility.FromJson<APIError>(www.text);
+					APIError error;
+					try{
+						error = JsonUtility.FromJson<APIError>(www.text);
+					}catch(System.Exception){
+						//	JSONでない応答（プロキシのエラーページなど）は「何かしら」のエラーとする
+						error = new APIError();
+						error.errors = new Error();
+					}
 					Debug.Log("error message:" + error.errors.message);
 					Debug.Log("error code:" + error.errors.code);
 					if(error.errors.message == "TOKEN INVALID"){
@@ -134,6 +141,7 @@ public class HttpRequestManager : SingletonMonoBehaviour<HttpRequestManager>{
 					this.responseText = www.text;
 				}
 			}
+			www.Dispose();
 		}else{
 			WWW www;
 			if(header.Count > 0){
@@ -151,7 +159,14 @@ public class HttpRequestManager : SingletonMonoBehaviour<HttpRequestManager>{
 				}
 				else{
 					Debug.Log("HTTP POST NG RESPONSE:" + www.text);
-					APIError error = JsonUtility.FromJson<APIError>(www.text);
+					APIError error;
+					try{
+						error = JsonUtility.FromJson<APIError>(www.text);
+					}catch(System.Exception){
+						//	JSONでない応答（プロキシのエラーページなど）は「何かしら」のエラーとする
+						error = new APIError();
+						error.errors = new Error();
+					}
 					Debug.Log("error message:" + error.errors.message);
 					Debug.Log("error code:" + error.errors.code);
 					if(error.errors.message == "TOKEN INVALID"){
@@ -176,6 +191,7 @@ public class HttpRequestManager : SingletonMonoBehaviour<HttpRequestManager>{
 					this.responseText = www.text;
 				}
 			}
+			www.Dispose();
 		}
 
 		isRunning = false;
@@ -214,7 +230,7 @@ public class HttpRequestManager : SingletonMonoBehaviour<HttpRequestManager>{
 		string json = JsonUtility.ToJson(token);
 		string data = Common.Encrypt(json, xmlPublicKey);
 		setHeader(new string[] { "X-Teltavan-Token" }, new string[] { data });
-		url = "http://api.app-server.example/v1/users";
+		url = "https://api.app-server.example/v1/users";
 		method = POST;
 		Debug.Log("API：ユーザー登録");
 		yield return StartCoroutine(Connect());
@@ -230,7 +246,7 @@ public class HttpRequestManager : SingletonMonoBehaviour<HttpRequestManager>{
 		string json = JsonUtility.ToJson(token);
 		string data = Common.Encrypt(json, xmlPublicKey);
 		setHeader(new string[]{"X-Teltavan-Token"}, new string[]{data});
-		url = "http://api.app-server.example/v1/login";
+		url = "https://api.app-server.example/v1/login";
 		method = POST;
 		Debug.Log("API：ユーザーログイン");
 		yield return StartCoroutine(Connect());
@@ -259,7 +275,7 @@ public class HttpRequestManager : SingletonMonoBehaviour<HttpRequestManager>{
 	{
 		Clear();
 		setHeader(new string[]{"Authorization"}, new string[]{"Bearer " + UserData.AccessToken});
-		url = "http://api.app-server.example/v1/users";
+		url = "https://api.app-server.example/v1/users";
 		method = GET;
 		Debug.Log("API：ユーザー課金情報取得");
 		yield return StartCoroutine(Connect());
@@ -319,7 +335,7 @@ public class HttpRequestManager : SingletonMonoBehaviour<HttpRequestManager>{
 	{
 		Clear();
 		setHeader(new string[]{"Authorization"}, new string[]{"Bearer " + UserData.AccessToken});
-		url = "http://api.app-server.example/v1/episodes";
+		url = "https://api.app-server.example/v1/episodes";
 		method = GET;
 		Debug.Log("API：エピソード一覧取得");
 		yield return StartCoroutine(Connect());
@@ -379,7 +395,7 @@ public class HttpRequestManager : SingletonMonoBehaviour<HttpRequestManager>{
 	{
 		Clear();
 		setHeader(new string[]{"Authorization"}, new string[]{"Bearer " + UserData.AccessToken});
-		url = "http://api.app-server.example/v1/episodes/" + id;
+		url = "https://api.app-server.example/v1/episodes/" + id;
 		method = GET;
 		Debug.Log("API：エピソード取得");
 		yield return StartCoroutine(Connect());
@@ -439,7 +455,7 @@ public class HttpRequestManager : SingletonMonoBehaviour<HttpRequestManager>{
 	{
 		Clear();
 		setHeader(new string[]{"Authorization"}, new string[]{"Bearer " + UserData.AccessToken});
-		url = "http://api.app-server.example/v1/episodes/" + id;
+		url = "https://api.app-server.example/v1/episodes/" + id;
 		method = POST;
 		Debug.Log("API：エピソード更新チェック");
 		yield return StartCoroutine(Connect());
@@ -506,7 +522,7 @@ public class HttpRequestManager : SingletonMonoBehaviour<HttpRequestManager>{
 		setHeader(new string[]{"Authorization"}, new string[]{"Bearer " + UserData.AccessToken});
 		PostRecieptData recieptData2 = JsonUtility.FromJson<PostRecieptData>(reciept);
 		setPost(new string[]{"Store","TransactionID","Payload"}, new string[]{recieptData2.Store,recieptData2.TransactionID,recieptData2.Payload});
-		url = "http://api.app-server.example/v1/subscriptions/android";
+		url = "https://api.app-server.example/v1/subscriptions/android";
 		method = POST;
 		Debug.Log("API：レシート送信(iOS版)");
 		yield return StartCoroutine(Connect());
@@ -612,7 +628,7 @@ public class HttpRequestManager : SingletonMonoBehaviour<HttpRequestManager>{
 		string json = JsonUtility.ToJson(token);
 		string data = Common.Encrypt(json, xmlPublicKey);
 		setHeader(new string[]{"X-Teltavan-Token"}, new string[]{data});
-		url = "http://api.app-server.example/v1/receipts/users/android";
+		url = "https://api.app-server.example/v1/receipts/users/android";
 		method = POST;
 		Debug.Log("API：初回起動時レシート送信");
 		yield return StartCoroutine(Connect());
@@ -652,7 +668,7 @@ public class HttpRequestManager : SingletonMonoBehaviour<HttpRequestManager>{
 		setHeader(new string[]{"Authorization"}, new string[]{"Bearer " + UserData.AccessToken});
 		PostRecieptData recieptData2 = JsonUtility.FromJson<PostRecieptData>(reciept);
 		setPost(new string[]{"Store","TransactionID","Payload"}, new string[]{recieptData2.Store,recieptData2.TransactionID,recieptData2.Payload});
-		url = "http://api.app-server.example/v1/subscriptions/android";
+		url = "https://api.app-server.example/v1/subscriptions/android";
 		method = POST;
 		Debug.Log("API：レシート送信(Android版)");
 		yield return StartCoroutine(Connect());
@@ -740,7 +756,7 @@ public class HttpRequestManager : SingletonMonoBehaviour<HttpRequestManager>{
 		setHeader(new string[]{"Authorization"}, new string[]{"Bearer " + UserData.AccessToken});
 		PostRecieptData recieptData2 = JsonUtility.FromJson<PostRecieptData>(reciept);
 		setPost(new string[]{"Store","TransactionID","Payload"}, new string[]{recieptData2.Store,recieptData2.TransactionID,recieptData2.Payload});
-		url = "http://api.app-server.example/v1/subscriptions/android";
+		url = "https://api.app-server.example/v1/subscriptions/android";
 		method = POST;
 		Debug.Log("API：購入直前レシート送信(Android版)");
 		yield return StartCoroutine(Connect());
@@ -830,12 +846,14 @@ public class HttpRequestManager : SingletonMonoBehaviour<HttpRequestManager>{
 			
 			if(!string.IsNullOrEmpty(www.error)){
 				Debug.Log(www.error);
+				www.Dispose();
 				state = ERROR;
 				yield break;
 			}
 			System.Uri uri = new System.Uri(www.url);
 			Debug.Log(uri.GetLeftPart(System.UriPartial.Path));
 			System.IO.File.WriteAllBytes(System.IO.Path.Combine(Application.persistentDataPath, System.IO.Path.GetFileName(uri.GetLeftPart(System.UriPartial.Path))), www.bytes);
+			www.Dispose();
 			downloadCnt++;
 			//１フレーム待たないとタイトルの遷移が失敗する
 			yield return null;
@@ -858,6 +876,7 @@ public class HttpRequestManager : SingletonMonoBehaviour<HttpRequestManager>{
 			yield return www;
 			
 			data = www.bytes;
+			www.Dispose();
 		}
 		else
 		{

@@ -384,7 +384,7 @@ public class Player : MonoBehaviour
 								selectAnsEnd = -1;
 
 								//	選択肢次番号
-								for(int k = 0; k < selectCnt; k++) {
+								for(int k = selectCnt - 1; k >= 0; k--) {
 									if(selectNo[k] <= nowBlock) {
 										selectNow = k + 1;
 										break;

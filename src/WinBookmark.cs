@@ -175,6 +175,12 @@ public class WinBookmark : MonoBehaviour
 		BookmarkData data = bookmark[bmarkNo - 1].GetComponent<BookmarkData>();
 		if (data.isConfigured())
 		{
+			// 閉じる途中は上書きの確認を出さない
+			if (step == STEP.BACK)
+			{
+				touchGuard.SetActive(false);
+				return;
+			}
 			dialogMesId = 9;
 			step = STEP.DIALOG;
 		}

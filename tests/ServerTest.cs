@@ -165,6 +165,11 @@ public class ServerTest
 			s.Tap("Button_top");
 			Answer(s, 2, "Button_yes");
 			Shows(s, 2);
+			// A gateway's error page, not JSON, is an error like the others, and the retry after it goes out.
+			Session.GatewayErrorUp();
+			s.Tap("Button_yes");
+			Answer(s, 2, "Button_yes");
+			Shows(s, 2);
 			Session.ServerUp(false);
 			s.Tap("Button_yes");
 			Ready(s, "Menu");
@@ -199,7 +204,7 @@ public class ServerTest
 			Forget(s);
 			s.Tap("Button_continue");
 			Playing(s, "ep01_cue.acb");
-			Assert.True(s.Logged("URL：http://api.app-server.example/v1/episodes/1") && s.Logged("(続きから始める)"));
+			Assert.True(s.Logged("URL：https://api.app-server.example/v1/episodes/1") && s.Logged("(続きから始める)"));
 			s.Tap("Button_menu");
 			Ready(s, "Menu");
 
@@ -223,12 +228,12 @@ public class ServerTest
 			Shows(s, 3);
 			Session.ServerUp(false);
 			s.Tap("Button_yes");
-			Assert.True(s.UntilLogged("ダウンロード追加：http://files.app-server.example/episodes/ep02_cue.acb"));
+			Assert.True(s.UntilLogged("ダウンロード追加：https://files.app-server.example/episodes/ep02_cue.acb"));
 			Session.ServerDown();
 			Answer(s, 7, "Button_yes");
 			Answer(s, 7, "Button_no");
 			Ready(s, "Top");
-			Assert.Equal(2, Count(s, "HTTPダウンロードURL:http://files.app-server.example/episodes/ep02_cue.acb"));
+			Assert.Equal(2, Count(s, "HTTPダウンロードURL:https://files.app-server.example/episodes/ep02_cue.acb"));
 			Assert.False(File.Exists(Saved("ep02_cue.acb")));
 		}
 	}

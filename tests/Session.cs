@@ -1,12 +1,16 @@
 /*
  * Test helper: a fresh install of the app for each test (its own data folder), the server stand-in
- * on a local port that the app reaches through http_proxy, and the start's driver to tap, wait and look.
+ * on a local port that the app reaches through https_proxy, and the start's driver to tap, wait and look.
  */
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
 using System.Text.RegularExpressions;
 using StandIn;
 using UnityEngine.Purchasing;
@@ -18,6 +22,7 @@ public class Session : IDisposable
 {
 	static readonly int port;
 	static AppServer server;
+	static TcpListener gateway;
 	public readonly List<string> log = new List<string>();
 	readonly string dir;
 
@@ -28,7 +33,8 @@ public class Session : IDisposable
 		port = ((IPEndPoint)l.LocalEndpoint).Port;
 		l.Stop();
 		// Mono reads the proxy once, at the first request of the process.
-		Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
+		Environment.SetEnvironmentVariable("https_proxy", "http://127.0.0.1:" + port);
+		Environment.SetEnvironmentVariable("APP_TRUSTED_CERT", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "server-data", "server.crt"));
 		Environment.SetEnvironmentVariable("no_proxy", null);
 	}
 
@@ -52,6 +58,47 @@ public class Session : IDisposable
 	{
 		if (server != null) server.Stop();
 		server = null;
+		if (gateway != null) gateway.Stop();
+		gateway = null;
+	}
+
+	/// <summary>In the server's place, a gateway whose tunnels answer every request with its own HTML error page.</summary>
+	public static void GatewayErrorUp()
+	{
+		ServerDown();
+		X509Certificate2 certificate = new X509Certificate2(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "server-data", "server.pfx"), string.Empty);
+		TcpListener listener = gateway = new TcpListener(IPAddress.Loopback, port);
+		listener.Start();
+		new Thread(() =>
+		{
+			while (gateway == listener)
+			{
+				try
+				{
+					using (TcpClient client = listener.AcceptTcpClient())
+					using (SslStream tls = new SslStream(client.GetStream()))
+					{
+						Exchange(client.GetStream(), "HTTP/1.1 200 Connection established\r\n\r\n");
+						tls.AuthenticateAsServer(certificate);
+						string page = "<html><body>502 Bad Gateway</body></html>";
+						Exchange(tls, "HTTP/1.1 502 Bad Gateway\r\nContent-Type: text/html\r\nContent-Length: " + page.Length + "\r\nConnection: close\r\n\r\n" + page);
+					}
+				}
+				catch (Exception)
+				{
+				}
+			}
+		}) { IsBackground = true }.Start();
+	}
+
+	/// <summary>Reads a request's head, up to its empty line, and writes the answer.</summary>
+	static void Exchange(Stream stream, string answer)
+	{
+		string head = string.Empty;
+		int b;
+		while (!head.EndsWith("\r\n\r\n") && (b = stream.ReadByte()) >= 0) head += (char)b;
+		byte[] bytes = Encoding.ASCII.GetBytes(answer);
+		stream.Write(bytes, 0, bytes.Length);
 	}
 
 	/// <summary>Starts the app; skipLogos marks the first start as done, as a second start finds it.</summary>

@@ -99,6 +99,25 @@ public class SoundTest
 	}
 
 	[Fact]
+	public void AStoryWithThreeChoicesShowsEachInTurn()
+	{
+		using (Session s = new Session())
+		{
+			ToMenuSubscribed(s);
+			s.Tap("Button_scenario");
+			s.Tap("Button_episode2");
+			Ok(s, s.UntilLogged("ep02_cue.acb cue 0 (ep02) from 0 ms"));
+			// After the second branch, the third choice comes, not the second again.
+			foreach (string[] choice in new[] { new[] { "傘を貸す", "Button_choice0" }, new[] { "バスに乗る", "Button_choice1" }, new[] { "呼び止める", "Button_choice1" } })
+			{
+				Ok(s, s.UntilShows("\"" + choice[0] + "\""));
+				s.Tap(choice[1]);
+			}
+			Ok(s, s.UntilLogged("ep02_cue.acb cue 0 (ep02) from 11000 ms"));
+		}
+	}
+
+	[Fact]
 	public void NextPreviousStopPlayAndFromTheTopFollowTheBlockTable()
 	{
 		using (Session s = new Session())

@@ -1,7 +1,10 @@
 /*
  * Stand-in for the app's server: a small HTTP program answering the /v1/ calls of HttpRequestManager
  * with the [Serializable] classes of Common.cs, from server-data/episodes.json, and serving the episode
- * and icon files named there. The app reaches it through http_proxy, so the host names of its URLs are
+ * and icon files named there. The app reaches it through https_proxy: the port takes each CONNECT
+ * tunnel, ends its TLS with data/server.pfx (a self-signed certificate for the two host names of the
+ * app's URLs, whose public part data/server.crt the WWW stand-in trusts through APP_TRUSTED_CERT),
+ * and hands the requests inside on to an HttpListener on a free port. The host names of the URLs are
  * kept and only the paths are matched. Tokens and the subscription live in memory: a restarted server
  * refuses the old tokens. Start: mono Server.exe --port N [--maintenance]
  */
@@ -9,8 +12,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 
 public class AppServer
@@ -34,6 +41,9 @@ public class AppServer
 	string dataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "server-data");
 	Data data;
 	HttpListener listener;
+	TcpListener front;
+	int inner;
+	X509Certificate2 certificate;
 	HashSet<string> tokens = new HashSet<string>();
 	UserStatus status = new UserStatus { subscribe = false, expired_at = string.Empty };
 
@@ -42,20 +52,82 @@ public class AppServer
 		this.port = port;
 		this.maintenance = maintenance;
 		data = JsonConvert.DeserializeObject<Data>(File.ReadAllText(Path.Combine(dataDir, "episodes.json")));
+		certificate = new X509Certificate2(Path.Combine(dataDir, "server.pfx"), string.Empty);
 	}
 
 	public void Start()
 	{
+		front = new TcpListener(IPAddress.Loopback, 0);
+		front.Start();
+		inner = ((IPEndPoint)front.LocalEndpoint).Port;
+		front.Stop();
 		listener = new HttpListener();
-		listener.Prefixes.Add("http://*:" + port + "/");
+		listener.Prefixes.Add("http://*:" + inner + "/");
 		listener.Start();
 		new Thread(Listen) { IsBackground = true }.Start();
+		front = new TcpListener(IPAddress.Loopback, port);
+		front.Start();
+		new Thread(Accept) { IsBackground = true }.Start();
 		Console.WriteLine("server: listening on port " + port + (maintenance ? " (maintenance)" : string.Empty));
 	}
 
 	public void Stop()
 	{
+		front.Stop();
 		listener.Close();
+	}
+
+	void Accept()
+	{
+		while (true)
+		{
+			TcpClient client;
+			try
+			{
+				client = front.AcceptTcpClient();
+			}
+			catch (Exception)
+			{
+				return;
+			}
+			new Thread(() => Tunnel(client)) { IsBackground = true }.Start();
+		}
+	}
+
+	// Only tunnels are taken: the app's URLs are all https. A broken connection just ends its tunnel.
+	void Tunnel(TcpClient client)
+	{
+		try
+		{
+			using (client)
+			{
+				Stream app = client.GetStream();
+				if (!ReadHead(app).StartsWith("CONNECT ")) return;
+				byte[] ok = Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n");
+				app.Write(ok, 0, ok.Length);
+				using (SslStream tls = new SslStream(app))
+				using (TcpClient server = new TcpClient("127.0.0.1", inner))
+				{
+					tls.AuthenticateAsServer(certificate);
+					Stream to = server.GetStream();
+					Task.WaitAny(tls.CopyToAsync(to), to.CopyToAsync(tls));
+				}
+			}
+		}
+		catch (Exception)
+		{
+		}
+	}
+
+	static string ReadHead(Stream stream)
+	{
+		StringBuilder head = new StringBuilder();
+		int b;
+		while (!head.ToString().EndsWith("\r\n\r\n") && (b = stream.ReadByte()) >= 0)
+		{
+			head.Append((char)b);
+		}
+		return head.ToString();
 	}
 
 	void Listen()
