@@ -107,7 +107,7 @@ public class SoundTest
 			s.Tap("Button_scenario");
 			s.Tap("Button_episode2");
 			Ok(s, s.UntilLogged("ep02_cue.acb cue 0 (ep02) from 0 ms"));
-			// After the second branch, the third choice comes, not the second again.
+			// After the second branch, the third choice still comes.
 			foreach (string[] choice in new[] { new[] { "傘を貸す", "Button_choice0" }, new[] { "バスに乗る", "Button_choice1" }, new[] { "呼び止める", "Button_choice1" } })
 			{
 				Ok(s, s.UntilShows("\"" + choice[0] + "\""));

@@ -39,18 +39,18 @@ namespace UnityEngine
 
 		public WWW(string url) : this(url, null, null) {}
 
+		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+		{
+			this.url = url;
+			Task.Run(() => Send(postData, headers));
+		}
+
 		static bool Trusted(HttpRequestMessage request, X509Certificate2 certificate, X509Chain chain, SslPolicyErrors errors)
 		{
 			if (errors == SslPolicyErrors.None) return true;
 			string file = Environment.GetEnvironmentVariable("APP_TRUSTED_CERT");
 			return errors == SslPolicyErrors.RemoteCertificateChainErrors && !string.IsNullOrEmpty(file)
 				&& certificate.GetCertHashString() == new X509Certificate2(file).GetCertHashString();
-		}
-
-		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
-		{
-			this.url = url;
-			Task.Run(() => Send(postData, headers));
 		}
 
 		async Task Send(byte[] postData, Dictionary<string, string> headers)

@@ -57,6 +57,7 @@ public class AppServer
 
 	public void Start()
 	{
+		// The HttpListener takes a free port; the given port takes the tunnels.
 		front = new TcpListener(IPAddress.Loopback, 0);
 		front.Start();
 		inner = ((IPEndPoint)front.LocalEndpoint).Port;
