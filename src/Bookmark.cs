@@ -455,7 +455,7 @@ public class Bookmark : MonoBehaviour
 
                             if (result == true)
                             {
-                                se.PlaySeCommon(0, 2);
+                                se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
                                 switch (dialogMesId)
                                 {
                                     case 2:
@@ -478,7 +478,7 @@ public class Bookmark : MonoBehaviour
                             }
                             else
                             {
-                                se.PlaySeCommon(0, 1);
+                                se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
                                 switch (dialogMesId)
                                 {
                                     case 2:
@@ -505,7 +505,7 @@ public class Bookmark : MonoBehaviour
                     case 22:
                         DialogManager.Instance.ShowSubmitDialog(Common.dialogMes[dialogMesId], (result) =>
                         {
-                            se.PlaySeCommon(0, 2);
+                            se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 
                             switch (dialogMesId)
                             {
@@ -542,7 +542,7 @@ public class Bookmark : MonoBehaviour
     public void OnClick_MENU()
     {
         EventSystem.current.enabled = false;
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
         Wipe.FadeOut();
         step = STEP.MENU;
     }
@@ -570,28 +570,28 @@ public class Bookmark : MonoBehaviour
             switch (bmarkNo)
             {
                 case 1:
-                    pb = voice.PlayVoiceCommon(0, 2);
+                    pb = voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_BOOKMARK1);
                     break;
                 case 2:
-                    pb = voice.PlayVoiceCommon(0, 3);
+                    pb = voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_BOOKMARK2);
                     break;
                 case 3:
-                    pb = voice.PlayVoiceCommon(0, 4);
+                    pb = voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_BOOKMARK3);
                     break;
                 case 4:
-                    pb = voice.PlayVoiceCommon(0, 5);
+                    pb = voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_BOOKMARK4);
                     break;
                 case 5:
-                    pb = voice.PlayVoiceCommon(0, 6);
+                    pb = voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_BOOKMARK5);
                     break;
                 case 6:
-                    pb = voice.PlayVoiceCommon(0, 7);
+                    pb = voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_BOOKMARK6);
                     break;
                 case 7:
-                    pb = voice.PlayVoiceCommon(0, 8);
+                    pb = voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_BOOKMARK7);
                     break;
                 case 8:
-                    pb = voice.PlayVoiceCommon(0, 9);
+                    pb = voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_BOOKMARK8);
                     break;
             }
         }

@@ -60,7 +60,7 @@ public class HowToRestore : MonoBehaviour
     public void OnClick_BACK()
     {
         EventSystem.current.enabled = false;
-        se.PlaySeCommon(0, 1);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
         Wipe.FadeOut();
         step = STEP.BACK;
     } 

@@ -215,7 +215,7 @@ public class Loading : MonoBehaviour
 					Debug.Log(result);
 					if (result == true)
 					{
-						se.PlaySeCommon(0, 2);
+						se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 						switch (dialogMesId)
 						{
 							case 7:
@@ -225,7 +225,7 @@ public class Loading : MonoBehaviour
 					}
 					else
 					{
-						se.PlaySeCommon(0, 1);
+						se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
 						switch (dialogMesId)
 						{
 							case 7:

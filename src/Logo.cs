@@ -72,7 +72,7 @@ public class Logo : MonoBehaviour
 			case STEP.VELRELOR:
 				if (Wipe.IsEnd() == true)
 				{
-					voice.PlayVoiceCommon(0, 1);
+					voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_CORPORATECALL);
 					cnt = 0.0f;
 					step = STEP.VELRELOR_;
 				}

@@ -400,7 +400,7 @@ public class Menu : MonoBehaviour
 						Debug.Log(result);
 						if (result == true)
 						{
-							se.PlaySeCommon(0, 2);
+							se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 							switch (dialogMesId)
 							{
 							case 2:
@@ -432,7 +432,7 @@ public class Menu : MonoBehaviour
 						}
 						else
 						{
-							se.PlaySeCommon(0, 1);
+							se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
 							switch (dialogMesId)
 							{
 							case 2:
@@ -479,7 +479,7 @@ public class Menu : MonoBehaviour
 				case 21:
 				case 22:
 					DialogManager.Instance.ShowSubmitDialog(Common.dialogMes[dialogMesId], (bool result) => {
-						se.PlaySeCommon(0, 2);
+						se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 						switch (dialogMesId)
 						{
 						case 6:
@@ -527,12 +527,12 @@ public class Menu : MonoBehaviour
 					DialogManager.Instance.ShowSelectDialog(Common.dialogMes[26], (bool result) => {
 						if (result == true)
 						{
-							se.PlaySeCommon(0, 2);
+							se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 							Application.Quit(); // アプリ終了
 						}
 						else
 						{
-							se.PlaySeCommon(0, 1);
+							se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
 						}
 						step = STEP.MAIN_;
 					});
@@ -605,7 +605,7 @@ public class Menu : MonoBehaviour
 		sound.save_listId = 0;
 		sound.save_type = 1;
 		sound.save_title = "00話";
-		se.PlaySeCommon(0, 2);
+		se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 		touchGuard.SetActive(true);
 		Wipe.FadeOut();
 		step = STEP.NEXT_PLAYER;
@@ -614,14 +614,14 @@ public class Menu : MonoBehaviour
 	public void OnClick_SCENARIO()
 	{
 		EventSystem.current.enabled = false;
-		se.PlaySeCommon(0, 2);
+		se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 		Wipe.FadeOut();
 		step = STEP.NEXT_SCENARIO;
 	}
 
 	public void OnClick_CONTINUE()
 	{
-		se.PlaySeCommon(0, 2);
+		se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 		ComepUserData d = dbTable.SelectFromPrimaryKey(9);
 		sound.fContinue = true;
 		sound.SetDBSaveData(d);
@@ -633,7 +633,7 @@ public class Menu : MonoBehaviour
 	public void OnClick_BOOKMARK()
 	{
 		EventSystem.current.enabled = false;
-		se.PlaySeCommon(0, 2);
+		se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 		Wipe.FadeOut();
 		step = STEP.NEXT_BOOKMARK;
 	}
@@ -641,7 +641,7 @@ public class Menu : MonoBehaviour
 	public void OnClick_OPTION()
 	{
 		EventSystem.current.enabled = false;
-		se.PlaySeCommon(0, 2);
+		se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 		Wipe.FadeOut();
 		step = STEP.NEXT_OPTION;
 	}
@@ -649,7 +649,7 @@ public class Menu : MonoBehaviour
 	public void OnClick_CONFIG()
 	{
 		EventSystem.current.enabled = false;
-		se.PlaySeCommon(0, 2);
+		se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 		Wipe.FadeOut();
 		step = STEP.NEXT_CONFIG;
 	}

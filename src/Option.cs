@@ -104,7 +104,7 @@ public class Option : MonoBehaviour
     public void OnClick_BACK()
     {
         EventSystem.current.enabled = false;
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
         Wipe.FadeOut();
         step = STEP.BACK;
     }
@@ -112,7 +112,7 @@ public class Option : MonoBehaviour
     public void OnClick_CONFIG()
     {
         EventSystem.current.enabled = false;
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
         Wipe.FadeOut();
         step = STEP.NEXT_CONFIG;
     }
@@ -120,7 +120,7 @@ public class Option : MonoBehaviour
     public void OnClick_REGULATION()
     {
         EventSystem.current.enabled = false;
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
         Wipe.FadeOut();
         step = STEP.NEXT_REGULATION;
     }
@@ -128,7 +128,7 @@ public class Option : MonoBehaviour
     public void OnClick_PROFILE()
     {
         EventSystem.current.enabled = false;
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
         Wipe.FadeOut();
         step = STEP.NEXT_PROFILE;
     }
@@ -136,7 +136,7 @@ public class Option : MonoBehaviour
     public void OnClick_HELP()
     {
         EventSystem.current.enabled = false;
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
         Wipe.FadeOut();
         step = STEP.NEXT_HELP;
     }
@@ -145,7 +145,7 @@ public class Option : MonoBehaviour
     public void OnClick_CONTACT()
     {
         EventSystem.current.enabled = false;
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
         Wipe.FadeOut();
         step = STEP.NEXT_CONTACT;
     }

@@ -728,7 +728,7 @@ public class Player : MonoBehaviour
                     //  submit選択時の処理
                     if(result) 
                     {
-                        se.PlaySeCommon(0,2);
+                        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
                         switch(dialogMesId)
                         {
                         case 2: //    「はい」→ ＡＰＩ情報取得をリトライ
@@ -756,7 +756,7 @@ public class Player : MonoBehaviour
                     //  cancel選択時の処理
                     else 
                     {
-                        se.PlaySeCommon(0,1);
+                        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
                         switch(dialogMesId)
                         {
                         case 2: //   「トップへ」
@@ -794,7 +794,7 @@ public class Player : MonoBehaviour
                 //ダイアログ表示
                 DialogManager.Instance.ShowSubmitDialog(Common.dialogMes[dialogMesId],(bool result) => 
                 {
-                    se.PlaySeCommon(0,2);
+                    se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
                     switch(dialogMesId)
                     {
                     case 13://    「トップへ」
@@ -900,7 +900,7 @@ public class Player : MonoBehaviour
     }
 	//	戻る
 	public void OnClick_BACK() {
-        se.PlaySeCommon(0,1);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
 	    //	操作禁止
 	    ((EventSystem)EventSystem.current).enabled = false;
 
@@ -926,7 +926,7 @@ public class Player : MonoBehaviour
 
 	//	メニュー
 	public void OnClick_MENU() {
-        se.PlaySeCommon(0,2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 	    //	操作禁止
 	    ((EventSystem)EventSystem.current).enabled = false;
 
@@ -952,7 +952,7 @@ public class Player : MonoBehaviour
 
 	//	設定
 	public void OnClick_CONFIG() {
-        se.PlaySeCommon(0,2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 	    //	操作禁止
 	    ((EventSystem)EventSystem.current).enabled = false;
 
@@ -978,7 +978,7 @@ public class Player : MonoBehaviour
 
 	//	しおり
 	public void OnClick_BOOKMARK() {
-        se.PlaySeCommon(0,2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 
         step = STEP.NEXT_WINBOOKMARK;
 
@@ -1193,7 +1193,7 @@ public class Player : MonoBehaviour
 
 	//	選択肢
 	public void OnClick_CHOICE(int no) {
-        se.PlaySeCommon(0,2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 	    //	選択肢を選んだ結果
 	    selectAns = no;
 		Debug.Log("OnClickSEL:" + no);
@@ -1462,6 +1462,6 @@ public class Player : MonoBehaviour
 	}
 	private void Urgedmember() {
         voice.StopVoiceCommon();
-		voice.PlayVoiceCommon(0,10);
+		voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_URGEDMEMBER);
   	}
 }

@@ -223,7 +223,7 @@ public class Profile : MonoBehaviour {
     /// </summary>
     public void OnClick_MENU()
     {
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 
         EventSystem.current.enabled = false;
 
@@ -235,7 +235,7 @@ public class Profile : MonoBehaviour {
 
     public void OnClick_BACK()
     {
-        se.PlaySeCommon(0, 1);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
 
         EventSystem.current.enabled = false;
 
@@ -247,7 +247,7 @@ public class Profile : MonoBehaviour {
 
     public void OnClick_CONFIG()
     {
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 
         EventSystem.current.enabled = false;
 
@@ -266,7 +266,7 @@ public class Profile : MonoBehaviour {
         }
         touchable = false;
 
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 
         nowChar--;
         if (nowChar < 0)
@@ -286,7 +286,7 @@ public class Profile : MonoBehaviour {
         }
         touchable = false;
 
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 
         nowChar = (nowChar + 1) % CHARACTER_MAX;
 
@@ -302,7 +302,7 @@ public class Profile : MonoBehaviour {
         }
         touchable = false;
 
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 
         nowChar--;
         if (nowChar < 0)
@@ -322,7 +322,7 @@ public class Profile : MonoBehaviour {
         }
         touchable = false;
 
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 
         nowChar = (nowChar + 1) % CHARACTER_MAX;
 
@@ -341,27 +341,27 @@ public class Profile : MonoBehaviour {
         {
             case 1:
                 voice.StopVoiceCommon();
-                voice.PlayVoiceCommon(0, 12);
+                voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_KANAME);
                 break;
             case 2:
                 voice.StopVoiceCommon();
-                voice.PlayVoiceCommon(0, 13);
+                voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_SHIRATORI);
                 break;
             case 3:
                 voice.StopVoiceCommon();
-                voice.PlayVoiceCommon(0, 14);
+                voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_NAGUMO);
                 break;
             case 4:
                 voice.StopVoiceCommon();
-                voice.PlayVoiceCommon(0, 15);
+                voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_UMEHARA);
                 break;
             case 5:
                 voice.StopVoiceCommon();
-                voice.PlayVoiceCommon(0, 16);
+                voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_IWAI);
                 break;
             case 6:
                 voice.StopVoiceCommon();
-                voice.PlayVoiceCommon(0, 17);
+                voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_SHIOZAWA);
                 break;
         }
     }

@@ -77,7 +77,7 @@ public class Regulation : MonoBehaviour {
     {
         EventSystem.current.enabled = false;
 
-        se.PlaySeCommon(0, 1);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
 
         Wipe.FadeOut();
         step = STEP.BACK;
@@ -87,7 +87,7 @@ public class Regulation : MonoBehaviour {
     {
         EventSystem.current.enabled = false;
 
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 
         Wipe.FadeOut();
         step = STEP.NEXT_CPREG;
@@ -97,7 +97,7 @@ public class Regulation : MonoBehaviour {
     {
         EventSystem.current.enabled = false;
 
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 
         Wipe.FadeOut();
         step = STEP.NEXT_DXREG;
@@ -107,7 +107,7 @@ public class Regulation : MonoBehaviour {
     {
         EventSystem.current.enabled = false;
 
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 
         Wipe.FadeOut();
         step = STEP.NEXT_TALAW;

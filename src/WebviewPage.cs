@@ -108,7 +108,7 @@ public class WebviewPage : MonoBehaviour
 		// Turning off the EventSystem stops all UI input, so a second button press cannot change
 		// step during the fade.
 		EventSystem.current.enabled = false;
-		se.PlaySeCommon(0, 2);
+		se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 		Wipe.FadeOut();
 		step = STEP.MENU;
 	}
@@ -116,7 +116,7 @@ public class WebviewPage : MonoBehaviour
 	public void OnClick_back()
 	{
 		EventSystem.current.enabled = false;
-		se.PlaySeCommon(0, 1);
+		se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
 		Wipe.FadeOut();
 		step = STEP.BACK;
 	}
@@ -124,7 +124,7 @@ public class WebviewPage : MonoBehaviour
 	public void OnClick_config()
 	{
 		EventSystem.current.enabled = false;
-		se.PlaySeCommon(0, 2);
+		se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 		Wipe.FadeOut();
 		step = STEP.NEXT_CONFIG;
 	}

@@ -98,7 +98,7 @@ public class WinBookmark : MonoBehaviour
                         Debug.Log(result);
                         if (result)
                         {
-                            se.PlaySeCommon(0, 2);
+                            se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 
                             ComepUserData dbData = sound.GetDBSaveData();
 
@@ -116,7 +116,7 @@ public class WinBookmark : MonoBehaviour
                         }
                         else
                         {
-                            se.PlaySeCommon(0, 1);
+                            se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
                         }
                         step = STEP.MAIN;
 
@@ -148,7 +148,7 @@ public class WinBookmark : MonoBehaviour
 	{
 		if (step == STEP.MAIN)
 		{
-			se.PlaySeCommon(0, 1);
+			se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
 
 			step = STEP.BACK;
             Player.player_bmType = Player.BOOKMARK_END;
@@ -168,7 +168,7 @@ public class WinBookmark : MonoBehaviour
 
 		touchGuard.SetActive(true);
 
-		se.PlaySeCommon(0, 2);
+		se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 
 		Debug.Log("栞番号：" + bmarkNo);
 
