@@ -215,7 +215,7 @@ public class Bookmark : MonoBehaviour
             case STEP.API_GETEPISODELIST_:
                 if (http.ProcEnd)
                 {
-                    if (http.State == 2)
+                    if (http.State == HttpRequestManager.FINISH)
                     {
                         Debug.Log(http.ResponseText);
                         Common.episodeList = JsonUtility.FromJson<ResponseEpisodeList>(http.ResponseText);
@@ -245,21 +245,21 @@ public class Bookmark : MonoBehaviour
                         }
                         else
                         {
-                            dialogMesId = 6;
+                            dialogMesId = Common.PUBLISHENDERROR;
                             step = STEP.DIALOG;
                         }
                     }
-                    else if (http.State == -1)
+                    else if (http.State == HttpRequestManager.ERROR)
                     {
-                        if (http.ErrorCode == 4)
+                        if (http.ErrorCode == HttpRequestManager.MAINTENANCE)
                         {
                             //ログインできない
-                            dialogMesId = 15;
+                            dialogMesId = Common.SERVERMAINTENANCE;
                         }
                         else
                         {
                             //API2失敗
-                            dialogMesId = 3;
+                            dialogMesId = Common.EPILISTERROR;
                         }
 
                         step = STEP.DIALOG;
@@ -275,7 +275,7 @@ public class Bookmark : MonoBehaviour
             case STEP.API_GETEPISODE_:
                 if (http.ProcEnd)
                 {
-                    if (http.State == 2)
+                    if (http.State == HttpRequestManager.FINISH)
                     {
                         Debug.Log(http.ResponseText);
                         // JSON形式から変換
@@ -297,35 +297,35 @@ public class Bookmark : MonoBehaviour
 
                         //サブデータベースのストーリーデータを0にする
                         //ストーリメニュー選択で始めるメニューを変更する為
-                        for (int i = 0; i < 9; i++)
+                        for (int i = 0; i < Common.DB_SAVEDATAMAX; i++)
                         {
                             var komaru = dbTable.SelectFromPrimaryKey(i + 1);
                             if (komaru.initial != true)
                             {
                                 if (komaru.save_listId == sound.save_listId)
                                 {
-                                    komaru.save_time = -5000;
+                                    komaru.save_time = Common.THISEPISODE_UPDATED;
                                     dbTable.Update(komaru);
                                 }
                             }
                         }
 
                         // 正常にレスポンスがあったら次を実行
-                        dialogMesId = 21;
+                        dialogMesId = Common.DIALOG_UPDATECONFIRMBEFORE;
                         step = STEP.DIALOG;
 
                     }
-                    else if (http.State == -1)
+                    else if (http.State == HttpRequestManager.ERROR)
                     {
-                        if (http.ErrorCode == 4)
+                        if (http.ErrorCode == HttpRequestManager.MAINTENANCE)
                         {
                             //ログインできない
-                            dialogMesId = 15;
+                            dialogMesId = Common.SERVERMAINTENANCE;
                         }
                         else
                         {
                             //API3失敗
-                            dialogMesId = 4;
+                            dialogMesId = Common.EPIERROR;
                         }
 
                         step = STEP.DIALOG;
@@ -340,7 +340,7 @@ public class Bookmark : MonoBehaviour
             case STEP.API_EPIUPDATECHECK_:
                 if (http.ProcEnd)
                 {
-                    if (http.State == 2)
+                    if (http.State == HttpRequestManager.FINISH)
                     {
                         Debug.Log(http.ResponseText);
                         // JSON形式から変換
@@ -361,29 +361,29 @@ public class Bookmark : MonoBehaviour
 
                             //サブデータベースのストーリーデータを0にする
                             //ストーリメニュー選択で始めるメニューを変更する為
-                            for (int i = 0; i < 9; i++)
+                            for (int i = 0; i < Common.DB_SAVEDATAMAX; i++)
                             {
                                 var komaru = dbTable.SelectFromPrimaryKey(i + 1);
                                 if (komaru.initial != true)
                                 {
                                     if (komaru.save_listId == sound.save_listId)
                                     {
-                                        komaru.save_time = -5000;
+                                        komaru.save_time = Common.THISEPISODE_UPDATED;
                                         dbTable.Update(komaru);
                                     }
                                 }
                             }
 
                             // エピソードに変更がある場合、次を実行
-                            dialogMesId = 21;
+                            dialogMesId = Common.DIALOG_UPDATECONFIRMBEFORE;
                         }
-                        else if (sound.save_time == -5000)
+                        else if (sound.save_time == Common.THISEPISODE_UPDATED)
                         {
                             //どこかで更新されたエピソード
                             Debug.Log("どこかで更新されたエピソード(先頭から始める)");
                             sound.fContinue = false;
 
-                            dialogMesId = 22;
+                            dialogMesId = Common.DIALOG_UPDATECONFIRMAFTER;
                         }
                         else
                         {
@@ -397,17 +397,17 @@ public class Bookmark : MonoBehaviour
                         // 正常にレスポンスがあったら次を実行
                         step = STEP.DIALOG;
                     }
-                    else if (http.State == -1)
+                    else if (http.State == HttpRequestManager.ERROR)
                     {
-                        if (http.ErrorCode == 4)
+                        if (http.ErrorCode == HttpRequestManager.MAINTENANCE)
                         {
                             //ログインできない
-                            dialogMesId = 15;
+                            dialogMesId = Common.SERVERMAINTENANCE;
                         }
                         else
                         {
                             //API4失敗
-                            dialogMesId = 5;
+                            dialogMesId = Common.EPIUPDATECHECKERROR;
                         }
 
                         step = STEP.DIALOG;
@@ -421,34 +421,34 @@ public class Bookmark : MonoBehaviour
                 Debug.Log(Common.dialogMes[dialogMesId]);
                 switch (dialogMesId)
                 {
-                    case 2:
-                    case 3:
-                    case 4:
-                    case 5:
+                    case Common.IAPINFOERROR:
+                    case Common.EPILISTERROR:
+                    case Common.EPIERROR:
+                    case Common.EPIUPDATECHECKERROR:
                         DialogManager.Instance.SetLabel("はい", "いいえ");
                         break;
-                    case 6:
+                    case Common.PUBLISHENDERROR:
                         DialogManager.Instance.SetLabel("", "", "閉じる");
                         break;
-                    case 8:
+                    case Common.EXPIRATIONERROR:
                         DialogManager.Instance.SetLabel("設定へ", "トップへ");
                         break;
-                    case 15:
+                    case Common.SERVERMAINTENANCE:
                         DialogManager.Instance.SetLabel("", "", "トップへ");
                         break;
-                    case 21:
-                    case 22:
+                    case Common.DIALOG_UPDATECONFIRMBEFORE:
+                    case Common.DIALOG_UPDATECONFIRMAFTER:
                         DialogManager.Instance.SetLabel("", "", "はい");
                         break;
                 }
 
                 switch (dialogMesId)
                 {
-                    case 2:
-                    case 3:
-                    case 4:
-                    case 5:
-                    case 8:
+                    case Common.IAPINFOERROR:
+                    case Common.EPILISTERROR:
+                    case Common.EPIERROR:
+                    case Common.EPIUPDATECHECKERROR:
+                    case Common.EXPIRATIONERROR:
                         DialogManager.Instance.ShowSelectDialog(Common.dialogMes[dialogMesId], (result) =>
                         {
                             Debug.Log(result);
@@ -458,19 +458,19 @@ public class Bookmark : MonoBehaviour
                                 se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
                                 switch (dialogMesId)
                                 {
-                                    case 2:
+                                    case Common.IAPINFOERROR:
                                         step = STEP.API_USERIAPINFO;
                                         break;
-                                    case 3:
+                                    case Common.EPILISTERROR:
                                         step = STEP.API_GETEPISODELIST;
                                         break;
-                                    case 4:
+                                    case Common.EPIERROR:
                                         step = STEP.API_GETEPISODE;
                                         break;
-                                    case 5:
+                                    case Common.EPIUPDATECHECKERROR:
                                         step = STEP.API_EPIUPDATECHECK;
                                         break;
-                                    case 8:
+                                    case Common.EXPIRATIONERROR:
                                         Wipe.FadeOut();
                                         step = STEP.NEXT_CONFIG;
                                         break;
@@ -481,15 +481,15 @@ public class Bookmark : MonoBehaviour
                                 se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
                                 switch (dialogMesId)
                                 {
-                                    case 2:
-                                    case 3:
-                                    case 4:
-                                    case 5:
+                                    case Common.IAPINFOERROR:
+                                    case Common.EPILISTERROR:
+                                    case Common.EPIERROR:
+                                    case Common.EPIUPDATECHECKERROR:
                                         touchGuard.SetActive(false);
                                         http.HideIndicator();
                                         step = STEP.MAIN;
                                         break;
-                                    case 8:
+                                    case Common.EXPIRATIONERROR:
                                         Wipe.FadeOut();
                                         step = STEP.NEXT_TOP;
                                         break;
@@ -499,31 +499,31 @@ public class Bookmark : MonoBehaviour
                         });
                         break;
 
-                    case 6:
-                    case 15:
-                    case 21:
-                    case 22:
+                    case Common.PUBLISHENDERROR:
+                    case Common.SERVERMAINTENANCE:
+                    case Common.DIALOG_UPDATECONFIRMBEFORE:
+                    case Common.DIALOG_UPDATECONFIRMAFTER:
                         DialogManager.Instance.ShowSubmitDialog(Common.dialogMes[dialogMesId], (result) =>
                         {
                             se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 
                             switch (dialogMesId)
                             {
-                                case 6:
+                                case Common.PUBLISHENDERROR:
                                     touchGuard.SetActive(false);
                                     bookmark[bmarkNo - 1].GetComponent<BookmarkData>().Clear();
-                                    var komaru = dbTable.SelectFromPrimaryKey(10);
+                                    var komaru = dbTable.SelectFromPrimaryKey(Common.DB_INITIALIZE);
                                     komaru.id = bmarkNo;
                                     dbTable.Update(komaru);
                                     http.HideIndicator();
                                     step = STEP.MAIN;
                                     break;
-                                case 15:
+                                case Common.SERVERMAINTENANCE:
                                     Wipe.FadeOut();
                                     step = STEP.NEXT_TOP;
                                     break;
-                                case 21:
-                                case 22:
+                                case Common.DIALOG_UPDATECONFIRMBEFORE:
+                                case Common.DIALOG_UPDATECONFIRMAFTER:
                                     Wipe.FadeOut();
                                     step = STEP.NEXT_PLAYER;
                                     break;
@@ -569,28 +569,28 @@ public class Bookmark : MonoBehaviour
             // 音声再生
             switch (bmarkNo)
             {
-                case 1:
+                case Common.DB_BOOKMARK1:
                     pb = voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_BOOKMARK1);
                     break;
-                case 2:
+                case Common.DB_BOOKMARK2:
                     pb = voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_BOOKMARK2);
                     break;
-                case 3:
+                case Common.DB_BOOKMARK3:
                     pb = voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_BOOKMARK3);
                     break;
-                case 4:
+                case Common.DB_BOOKMARK4:
                     pb = voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_BOOKMARK4);
                     break;
-                case 5:
+                case Common.DB_BOOKMARK5:
                     pb = voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_BOOKMARK5);
                     break;
-                case 6:
+                case Common.DB_BOOKMARK6:
                     pb = voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_BOOKMARK6);
                     break;
-                case 7:
+                case Common.DB_BOOKMARK7:
                     pb = voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_BOOKMARK7);
                     break;
-                case 8:
+                case Common.DB_BOOKMARK8:
                     pb = voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_BOOKMARK8);
                     break;
             }

@@ -47,7 +47,7 @@ public class BookmarkData : MonoBehaviour
 		record.SetActive(true);
 
 		// 物語
-		if (data.save_type == 1)
+		if (data.save_type == (int)ComepConst.PLAYER_RECORD_TYPE.NORMAL)
 		{
 			titleText.fontSize = enSize;
 			titleText.text = data.save_title.Replace("話", string.Empty);

@@ -187,14 +187,14 @@ public class Loading : MonoBehaviour
 				break;
 
 			case STEP.DOWNLOAD_:
-				if (http.State == 2)
+				if (http.State == HttpRequestManager.FINISH)
 				{
 					Wipe.FadeOut();
 					step = STEP.DOWNLOAD_FADE;
 				}
-				else if (http.State == -1)
+				else if (http.State == HttpRequestManager.ERROR)
 				{
-					dialogMesId = 7;
+					dialogMesId = Common.DOWNLOADERROR;
 					step = STEP.DIALOG;
 				}
 				cntText.text = "" + http.DownloadCnt + "/" + http.DownloadNum;
@@ -218,7 +218,7 @@ public class Loading : MonoBehaviour
 						se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 						switch (dialogMesId)
 						{
-							case 7:
+							case Common.DOWNLOADERROR:
 								step = STEP.DOWNLOAD;
 								break;
 						}
@@ -228,7 +228,7 @@ public class Loading : MonoBehaviour
 						se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
 						switch (dialogMesId)
 						{
-							case 7:
+							case Common.DOWNLOADERROR:
 								next = "Top";
 								Wipe.FadeOut();
 								step = STEP.DOWNLOAD_FADE;

@@ -161,7 +161,7 @@ public class Menu : MonoBehaviour
 			case STEP.API_GETEPISODELIST_:
 				if (http.ProcEnd == true)
 				{
-					if (http.State == 2)
+					if (http.State == HttpRequestManager.FINISH)
 					{
 						Debug.Log(http.ResponseText);
 						Common.episodeList = JsonUtility.FromJson<ResponseEpisodeList>(http.ResponseText);
@@ -223,20 +223,20 @@ public class Menu : MonoBehaviour
 						}
 						else
 						{
-							dialogMesId = 6;
+							dialogMesId = Common.PUBLISHENDERROR;
 							step = STEP.DIALOG;
 						}
 					}
-					else if (http.State == -1)
+					else if (http.State == HttpRequestManager.ERROR)
 					{
-						if (http.ErrorCode == 4)
+						if (http.ErrorCode == HttpRequestManager.MAINTENANCE)
 						{
-							dialogMesId = 15;
+							dialogMesId = Common.SERVERMAINTENANCE;
 							step = STEP.DIALOG;
 						}
 						else
 						{
-							dialogMesId = 3;
+							dialogMesId = Common.EPILISTERROR;
 							step = STEP.DIALOG;
 						}
 					}
@@ -252,7 +252,7 @@ public class Menu : MonoBehaviour
 			case STEP.API_GETEPISODE_:
 				if (http.ProcEnd == true)
 				{
-					if (http.State == 2)
+					if (http.State == HttpRequestManager.FINISH)
 					{
 						Debug.Log(http.ResponseText);
 						ResponseEpisode epDetail = JsonUtility.FromJson<ResponseEpisode>(http.ResponseText);
@@ -264,31 +264,31 @@ public class Menu : MonoBehaviour
 						}
 						sound.fContinue = false;
 						sound.save_time = 0;
-						for (int i = 0; i < 9; i++)
+						for (int i = 0; i < Common.DB_SAVEDATAMAX; i++)
 						{
 							ComepUserData d = dbTable.SelectFromPrimaryKey(i + 1);
 							if (d.initial == false)
 							{
 								if (d.save_listId == sound.save_listId)
 								{
-									d.save_time = -5000;
+									d.save_time = Common.THISEPISODE_UPDATED;
 									dbTable.Update(d);
 								}
 							}
 						}
-						dialogMesId = 21;
+						dialogMesId = Common.DIALOG_UPDATECONFIRMBEFORE;
 						step = STEP.DIALOG;
 					}
-					else if (http.State == -1)
+					else if (http.State == HttpRequestManager.ERROR)
 					{
-						if (http.ErrorCode == 4)
+						if (http.ErrorCode == HttpRequestManager.MAINTENANCE)
 						{
-							dialogMesId = 15;
+							dialogMesId = Common.SERVERMAINTENANCE;
 							step = STEP.DIALOG;
 						}
 						else
 						{
-							dialogMesId = 4;
+							dialogMesId = Common.EPIERROR;
 							step = STEP.DIALOG;
 						}
 					}
@@ -304,7 +304,7 @@ public class Menu : MonoBehaviour
 			case STEP.API_EPIUPDATECHECK_:
 				if (http.ProcEnd == true)
 				{
-					if (http.State == 2)
+					if (http.State == HttpRequestManager.FINISH)
 					{
 						Debug.Log(http.ResponseText);
 						ResponseUpdateFile update = JsonUtility.FromJson<ResponseUpdateFile>(http.ResponseText);
@@ -317,27 +317,27 @@ public class Menu : MonoBehaviour
 							}
 							sound.fContinue = false;
 							sound.save_time = 0;
-							for (int i = 0; i < 9; i++)
+							for (int i = 0; i < Common.DB_SAVEDATAMAX; i++)
 							{
 								ComepUserData d = dbTable.SelectFromPrimaryKey(i + 1);
 								if (d.initial == false)
 								{
 									if (d.save_listId == sound.save_listId)
 									{
-										d.save_time = -5000;
+										d.save_time = Common.THISEPISODE_UPDATED;
 										dbTable.Update(d);
 									}
 								}
 							}
-							dialogMesId = 21;
+							dialogMesId = Common.DIALOG_UPDATECONFIRMBEFORE;
 							step = STEP.DIALOG;
 							break;
 						}
-						if (sound.save_time == -5000)
+						if (sound.save_time == Common.THISEPISODE_UPDATED)
 						{
 							Debug.Log("どこかで更新されたエピソード(先頭から始める)");
 							sound.fContinue = false;
-							dialogMesId = 22;
+							dialogMesId = Common.DIALOG_UPDATECONFIRMAFTER;
 							step = STEP.DIALOG;
 						}
 						else
@@ -347,16 +347,16 @@ public class Menu : MonoBehaviour
 							step = STEP.NEXT_PLAYER;
 						}
 					}
-					else if (http.State == -1)
+					else if (http.State == HttpRequestManager.ERROR)
 					{
-						if (http.ErrorCode == 4)
+						if (http.ErrorCode == HttpRequestManager.MAINTENANCE)
 						{
-							dialogMesId = 15;
+							dialogMesId = Common.SERVERMAINTENANCE;
 							step = STEP.DIALOG;
 						}
 						else
 						{
-							dialogMesId = 5;
+							dialogMesId = Common.EPIUPDATECHECKERROR;
 							step = STEP.DIALOG;
 						}
 					}
@@ -367,35 +367,35 @@ public class Menu : MonoBehaviour
 				Debug.Log(Common.dialogMes[dialogMesId]);
 				switch (dialogMesId)
 				{
-				case 2:
+				case Common.IAPINFOERROR:
 					DialogManager.Instance.SetLabel("はい", "トップへ", "");
 					break;
-				case 3:
-				case 4:
-				case 5:
+				case Common.EPILISTERROR:
+				case Common.EPIERROR:
+				case Common.EPIUPDATECHECKERROR:
 					DialogManager.Instance.SetLabel("はい", "いいえ", "");
 					break;
-				case 6:
+				case Common.PUBLISHENDERROR:
 					DialogManager.Instance.SetLabel("", "", "閉じる");
 					break;
-				case 8:
+				case Common.EXPIRATIONERROR:
 					DialogManager.Instance.SetLabel("設定へ", "閉じる", "");
 					break;
-				case 15:
+				case Common.SERVERMAINTENANCE:
 					DialogManager.Instance.SetLabel("", "", "トップへ");
 					break;
-				case 21:
-				case 22:
+				case Common.DIALOG_UPDATECONFIRMBEFORE:
+				case Common.DIALOG_UPDATECONFIRMAFTER:
 					DialogManager.Instance.SetLabel("", "", "はい");
 					break;
 				}
 				switch (dialogMesId)
 				{
-				case 2:
-				case 3:
-				case 4:
-				case 5:
-				case 8:
+				case Common.IAPINFOERROR:
+				case Common.EPILISTERROR:
+				case Common.EPIERROR:
+				case Common.EPIUPDATECHECKERROR:
+				case Common.EXPIRATIONERROR:
 					DialogManager.Instance.ShowSelectDialog(Common.dialogMes[dialogMesId], (bool result) => {
 						Debug.Log(result);
 						if (result == true)
@@ -403,19 +403,19 @@ public class Menu : MonoBehaviour
 							se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 							switch (dialogMesId)
 							{
-							case 2:
+							case Common.IAPINFOERROR:
 								step = STEP.API_USERIAPINFO;
 								break;
-							case 3:
+							case Common.EPILISTERROR:
 								step = STEP.API_GETEPISODELIST;
 								break;
-							case 4:
+							case Common.EPIERROR:
 								step = STEP.API_GETEPISODE;
 								break;
-							case 5:
+							case Common.EPIUPDATECHECKERROR:
 								step = STEP.API_EPIUPDATECHECK;
 								break;
-							case 8:
+							case Common.EXPIRATIONERROR:
 								if (branchProc == true)
 								{
 									Wipe.FadeOut();
@@ -435,19 +435,19 @@ public class Menu : MonoBehaviour
 							se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
 							switch (dialogMesId)
 							{
-							case 2:
+							case Common.IAPINFOERROR:
 								http.HideIndicator();
 								Loading.SetLevelName("Top", false);
 								SceneManager.LoadScene("Loading");
 								break;
-							case 3:
-							case 4:
-							case 5:
+							case Common.EPILISTERROR:
+							case Common.EPIERROR:
+							case Common.EPIUPDATECHECKERROR:
 								http.HideIndicator();
 								touchGuard.SetActive(false);
 								step = STEP.MAIN;
 								break;
-							case 8:
+							case Common.EXPIRATIONERROR:
 								touchGuard.SetActive(false);
 								if (Common.SUBSCRIBERDEBUGFLAG == false)
 								{
@@ -474,24 +474,24 @@ public class Menu : MonoBehaviour
 						}
 					});
 					break;
-				case 6:
-				case 15:
-				case 21:
-				case 22:
+				case Common.PUBLISHENDERROR:
+				case Common.SERVERMAINTENANCE:
+				case Common.DIALOG_UPDATECONFIRMBEFORE:
+				case Common.DIALOG_UPDATECONFIRMAFTER:
 					DialogManager.Instance.ShowSubmitDialog(Common.dialogMes[dialogMesId], (bool result) => {
 						se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 						switch (dialogMesId)
 						{
-						case 6:
+						case Common.PUBLISHENDERROR:
 							touchGuard.SetActive(false);
 							invalidButton[0].GetComponent<Button>().interactable = false;
-							ComepUserData p = dbTable.SelectFromPrimaryKey(10);
-							p.id = 9;
+							ComepUserData p = dbTable.SelectFromPrimaryKey(Common.DB_INITIALIZE);
+							p.id = Common.DB_CONTINUE;
 							dbTable.Update(p);
 							http.HideIndicator();
 							step = STEP.MAIN;
 							break;
-						case 15:
+						case Common.SERVERMAINTENANCE:
 							if (branchProc == true)
 							{
 								Wipe.FadeOut();
@@ -504,8 +504,8 @@ public class Menu : MonoBehaviour
 							}
 							http.HideIndicator();
 							break;
-						case 21:
-						case 22:
+						case Common.DIALOG_UPDATECONFIRMBEFORE:
+						case Common.DIALOG_UPDATECONFIRMAFTER:
 							Wipe.FadeOut();
 							step = STEP.NEXT_PLAYER;
 							break;
@@ -524,7 +524,7 @@ public class Menu : MonoBehaviour
 					&& Input.GetKeyDown(KeyCode.Escape)) // 戻るボタン
 				{
 					DialogManager.Instance.SetLabel("OK", "キャンセル", "");
-					DialogManager.Instance.ShowSelectDialog(Common.dialogMes[26], (bool result) => {
+					DialogManager.Instance.ShowSelectDialog(Common.dialogMes[Common.DIALOG_APPQUIT], (bool result) => {
 						if (result == true)
 						{
 							se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
@@ -603,7 +603,7 @@ public class Menu : MonoBehaviour
 		sound.fNewEpisode = false;
 		sound.save_acbFileName = "prologue_cue.acb";
 		sound.save_listId = 0;
-		sound.save_type = 1;
+		sound.save_type = (int)ComepConst.PLAYER_RECORD_TYPE.NORMAL;
 		sound.save_title = "00話";
 		se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 		touchGuard.SetActive(true);
@@ -622,7 +622,7 @@ public class Menu : MonoBehaviour
 	public void OnClick_CONTINUE()
 	{
 		se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
-		ComepUserData d = dbTable.SelectFromPrimaryKey(9);
+		ComepUserData d = dbTable.SelectFromPrimaryKey(Common.DB_CONTINUE);
 		sound.fContinue = true;
 		sound.SetDBSaveData(d);
 		touchGuard.SetActive(true);

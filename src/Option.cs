@@ -82,7 +82,7 @@ public class Option : MonoBehaviour
             case STEP.NEXT_HELP:
                 if (Wipe.IsEnd())
                 {
-                    Common.webviewId = 3;
+                    Common.webviewId = Common.WEBVIEW_HELPID;
                     Loading.SetLevelName("WebviewPage", false);
                     SceneManager.LoadScene("Loading");
                 }
@@ -92,7 +92,7 @@ public class Option : MonoBehaviour
             case STEP.NEXT_CONTACT:
                 if (Wipe.IsEnd())
                 {
-                    Common.webviewId = 4;
+                    Common.webviewId = Common.WEBVIEW_CONTACTID;
                     Loading.SetLevelName("WebviewPage", false);
                     SceneManager.LoadScene("Loading");
                 }

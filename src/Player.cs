@@ -240,7 +240,7 @@ public class Player : MonoBehaviour
 			}
 
 			//	アプリ内起動状態を取る
-			Common.player_st = 0;
+			Common.player_st = Common.PLAYERST_PLAYING;
 
 	     	step = STEP.OPEN;
 		    break;
@@ -277,7 +277,7 @@ public class Player : MonoBehaviour
 					playendf = true;
 					Screen.sleepTimeout = SleepTimeout.SystemSetting;
 
-					Common.player_st = 2;
+					Common.player_st = Common.PLAYERST_BTN_PAUSE;
                 }
 			}
 			else if(dataCnt > 0) {
@@ -515,7 +515,7 @@ public class Player : MonoBehaviour
         case STEP.API_GETEPISODELIST_:
 		    if(http.ProcEnd) {
 	  		    //	通信完了
-                if(http.State == 2) {
+                if(http.State == HttpRequestManager.FINISH) {
 			        Debug.Log(http.ResponseText);
 
 			        //	サーバからのレスポンス解析
@@ -543,7 +543,7 @@ public class Player : MonoBehaviour
                         {
                             Debug.Log("このエピソードが最新話");
                             sound.fNewEpisode = true;
-                            dialogMesId = 12;
+                            dialogMesId = Common.SELFEPISODEISNEW;
                             step = STEP.DIALOG;   //ダイアログ表示
                         }else{
                             Debug.Log("このエピソードは最新話ではない");
@@ -568,17 +568,17 @@ public class Player : MonoBehaviour
                             }
                         } 
                     }else {//  一致するエピソードが見つからない場合
-                        dialogMesId = 13;
+                        dialogMesId = Common.SELFEPISODEISPUBLISHEND;
                         step = STEP.DIALOG;   //ダイアログ表示
                     }
 
-		        }else if(http.State == -1) {
-                    if(http.ErrorCode == 4){
-                        dialogMesId = 15;
+		        }else if(http.State == HttpRequestManager.ERROR) {
+                    if(http.ErrorCode == HttpRequestManager.MAINTENANCE){
+                        dialogMesId = Common.SERVERMAINTENANCE;
 	                    step = STEP.DIALOG;
                     }else{
                         //	エラー
-                        dialogMesId = 3;
+                        dialogMesId = Common.EPILISTERROR;
 	                    step = STEP.DIALOG;
                     }
 		        }
@@ -593,7 +593,7 @@ public class Player : MonoBehaviour
         case STEP.API_GETEPISODE_:
 		    if(http.ProcEnd) {
 	  		    //	通信完了
-                if(http.State == 2) {
+                if(http.State == HttpRequestManager.FINISH) {
 			        Debug.Log(http.ResponseText);
 
                     //	サーバからのレスポンス解析
@@ -608,13 +608,13 @@ public class Player : MonoBehaviour
                     }
                 
                     //  進行状況保存
-                    for( int i = 0; i < 9; i ++) //  1〜9しかDBに登録されていないのでその数まで
+                    for( int i = 0; i < Common.DB_SAVEDATAMAX; i ++) //  1〜9しかDBに登録されていないのでその数まで
                     {
                         ComepUserData tmpDB;
                         tmpDB = dbTable.SelectFromPrimaryKey(i+1);
                         if(tmpDB.initial == false && tmpDB.save_listId == sound.save_listId)
                         {
-                            tmpDB.save_time = -5000;
+                            tmpDB.save_time = Common.THISEPISODE_UPDATED;
                             dbTable.Update(tmpDB);
                         }
                     }
@@ -622,13 +622,13 @@ public class Player : MonoBehaviour
 			        Wipe.FadeOut();
                     step = STEP.ENTERAGAIN;
 
-                }else if(http.State == -1) {
-                    if(http.ErrorCode == 4){
-                        dialogMesId = 15;
+                }else if(http.State == HttpRequestManager.ERROR) {
+                    if(http.ErrorCode == HttpRequestManager.MAINTENANCE){
+                        dialogMesId = Common.SERVERMAINTENANCE;
 	                    step = STEP.DIALOG;
                     }else{
 			        //	エラー
-                        dialogMesId = 4;
+                        dialogMesId = Common.EPIERROR;
 	                    step = STEP.DIALOG;
                     }
 		        }
@@ -643,7 +643,7 @@ public class Player : MonoBehaviour
         case STEP.API_EPIUPDATECHECK_:
             if(http.ProcEnd) {
 	  		    //	通信完了
-                if(http.State == 2) {
+                if(http.State == HttpRequestManager.FINISH) {
 			        Debug.Log(http.ResponseText);
 
                     //	サーバからのレスポンス解析
@@ -660,13 +660,13 @@ public class Player : MonoBehaviour
                         }
 
                         //  進行状況保存
-                        for( int i = 0; i < 9; i ++) //  1〜9しかDBに登録されていないのでその数まで
+                        for( int i = 0; i < Common.DB_SAVEDATAMAX; i ++) //  1〜9しかDBに登録されていないのでその数まで
                         {
                             ComepUserData tmpDB;
                             tmpDB = dbTable.SelectFromPrimaryKey(i+1);
                             if(tmpDB.initial == false && tmpDB.save_listId == sound.save_listId)
                             {
-                                tmpDB.save_time = -5000;
+                                tmpDB.save_time = Common.THISEPISODE_UPDATED;
                                 dbTable.Update(tmpDB);
                             }
                         }
@@ -679,13 +679,13 @@ public class Player : MonoBehaviour
 			        Wipe.FadeOut();
                     step = STEP.ENTERAGAIN;  
 
-                }else if(http.State == -1) {
-                    if(http.ErrorCode == 4){
-                        dialogMesId = 15;
+                }else if(http.State == HttpRequestManager.ERROR) {
+                    if(http.ErrorCode == HttpRequestManager.MAINTENANCE){
+                        dialogMesId = Common.SERVERMAINTENANCE;
 	                    step = STEP.DIALOG;
                     }else{
 			        //	エラー
-                        dialogMesId = 5;
+                        dialogMesId = Common.EPIUPDATECHECKERROR;
 	                    step = STEP.DIALOG;
                     }
 		        }
@@ -695,32 +695,32 @@ public class Player : MonoBehaviour
         case STEP.DIALOG:
             Debug.Log(Common.dialogMes[dialogMesId]);
             switch(dialogMesId) {
-            case 2:
-            case 3:
-            case 4:
-            case 5:
+            case Common.IAPINFOERROR:
+            case Common.EPILISTERROR:
+            case Common.EPIERROR:
+            case Common.EPIUPDATECHECKERROR:
                 DialogManager.Instance.SetLabel("はい","トップへ","");
                 break;
-            case 8:         //  非会員が次へボタン押下 飛ぶ先＝設定画面
-            case 11:        //  非会員で選択肢ボタンが現れた 飛ぶ先＝設定画面
+            case Common.EXPIRATIONERROR:         //  非会員が次へボタン押下 飛ぶ先＝設定画面
+            case Common.PROMPTSUBSCRIBER:        //  非会員で選択肢ボタンが現れた 飛ぶ先＝設定画面
                 DialogManager.Instance.SetLabel("設定へ","トップへ","");
                 break;
-            case 13:
-            case 15:
+            case Common.SELFEPISODEISPUBLISHEND:
+            case Common.SERVERMAINTENANCE:
                 DialogManager.Instance.SetLabel("","","トップへ");
                 break;
-            case 12:
+            case Common.SELFEPISODEISNEW:
                 DialogManager.Instance.SetLabel("","","閉じる");
                 break;
             }
 
             switch(dialogMesId) {
-            case 2: //  リトライの2択
-            case 3: //  リトライの2択
-            case 4: //  リトライの2択
-            case 5: //  リトライの2択
-            case 8: //  非会員が次へボタン
-            case 11://  非会員専用選択肢選んだ
+            case Common.IAPINFOERROR: //  リトライの2択
+            case Common.EPILISTERROR: //  リトライの2択
+            case Common.EPIERROR: //  リトライの2択
+            case Common.EPIUPDATECHECKERROR: //  リトライの2択
+            case Common.EXPIRATIONERROR: //  非会員が次へボタン
+            case Common.PROMPTSUBSCRIBER://  非会員専用選択肢選んだ
                 //ダイアログ表示
                 DialogManager.Instance.ShowSelectDialog(Common.dialogMes[dialogMesId],(bool result) => 
                 {
@@ -731,20 +731,20 @@ public class Player : MonoBehaviour
                         se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
                         switch(dialogMesId)
                         {
-                        case 2: //    「はい」→ ＡＰＩ情報取得をリトライ
+                        case Common.IAPINFOERROR: //    「はい」→ ＡＰＩ情報取得をリトライ
                             step = STEP.API_USERIAPINFO;
                             break;
-                        case 3: //    「はい」→ エピソードリストのＡＰＩをリトライ
+                        case Common.EPILISTERROR: //    「はい」→ エピソードリストのＡＰＩをリトライ
                             step = STEP.API_GETEPISODELIST;
                             break;
-                        case 5: //    「はい」更新ファイルリストを確認しリトライ
+                        case Common.EPIUPDATECHECKERROR: //    「はい」更新ファイルリストを確認しリトライ
                             step = STEP.API_EPIUPDATECHECK;
                             break;
-                        case 4: //    「はい」もう一度通信してみる
+                        case Common.EPIERROR: //    「はい」もう一度通信してみる
                             step = STEP.API_GETEPISODE;
                             break;        
-                        case 8: //    「設定へ」設定画面（非会員）へ
-                        case 11://    「設定へ」設定画面（非会員）へ
+                        case Common.EXPIRATIONERROR: //    「設定へ」設定画面（非会員）へ
+                        case Common.PROMPTSUBSCRIBER://    「設定へ」設定画面（非会員）へ
                             offAdBanner();
                             sound.Stop();
                             sound.fContinue = true;
@@ -759,10 +759,10 @@ public class Player : MonoBehaviour
                         se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
                         switch(dialogMesId)
                         {
-                        case 2: //   「トップへ」
-                        case 3: //   「トップへ」
-                        case 4: //   「トップへ」
-                        case 5: //   「トップへ」
+                        case Common.IAPINFOERROR: //   「トップへ」
+                        case Common.EPILISTERROR: //   「トップへ」
+                        case Common.EPIERROR: //   「トップへ」
+                        case Common.EPIUPDATECHECKERROR: //   「トップへ」
                             if(branchProc) {              
                                 offAdBanner();
                                 Screen.sleepTimeout = SleepTimeout.SystemSetting;
@@ -775,8 +775,8 @@ public class Player : MonoBehaviour
                             }
                             break;
 
-                        case 8: //   「トップへ」
-                        case 11://   「トップへ」
+                        case Common.EXPIRATIONERROR: //   「トップへ」
+                        case Common.PROMPTSUBSCRIBER://   「トップへ」
                             sound.Stop();
                             offAdBanner();
 		                    Wipe.FadeOut();
@@ -788,32 +788,32 @@ public class Player : MonoBehaviour
                 });
                 break;
 
-            case 12://  最新話を再生中
-            case 13://  次の話が見つからない
-            case 15://  通信できなかった
+            case Common.SELFEPISODEISNEW://  最新話を再生中
+            case Common.SELFEPISODEISPUBLISHEND://  次の話が見つからない
+            case Common.SERVERMAINTENANCE://  通信できなかった
                 //ダイアログ表示
                 DialogManager.Instance.ShowSubmitDialog(Common.dialogMes[dialogMesId],(bool result) => 
                 {
                     se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
                     switch(dialogMesId)
                     {
-                    case 13://    「トップへ」
+                    case Common.SELFEPISODEISPUBLISHEND://    「トップへ」
                         offAdBanner();
                         sound.Stop();
 		                Wipe.FadeOut();
                         step = STEP.NEXT_TOP;
                         break;
-                    case 12://    「閉じる」
+                    case Common.SELFEPISODEISNEW://    「閉じる」
                         //  ガード解除
                         touchGuard.SetActive(false);
-                        if(sound.GetPlayStatus() == 2 && Common.player_st == 0) {
+                        if(sound.GetPlayStatus() == 2 && Common.player_st == Common.PLAYERST_PLAYING) {
                             Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		                    sound.Resume();
                         }
                         http.HideIndicator();
                         step = STEP.MAIN;
                         break;
-                    case 15://    「トップへ」通信失敗
+                    case Common.SERVERMAINTENANCE://    「トップへ」通信失敗
                         if(branchProc) {
                             Screen.sleepTimeout = SleepTimeout.SystemSetting;
                             offAdBanner();
@@ -857,7 +857,7 @@ public class Player : MonoBehaviour
 
             ComepUserData tmpDB;
             tmpDB = sound.GetDBSaveData();
-            tmpDB.id = 9;
+            tmpDB.id = Common.DB_CONTINUE;
             tmpDB.initial = false;
             tmpDB.DebugPrint();
             dbTable.Update(tmpDB);
@@ -885,7 +885,7 @@ public class Player : MonoBehaviour
 
                 ComepUserData tmpDB;
                 tmpDB = sound.GetDBSaveData();
-                tmpDB.id = 9;
+                tmpDB.id = Common.DB_CONTINUE;
                 tmpDB.initial = false;
                 tmpDB.DebugPrint();
                 dbTable.Update(tmpDB);
@@ -912,7 +912,7 @@ public class Player : MonoBehaviour
         sound.fContinue = true;
         ComepUserData tmpDB;
         tmpDB = sound.GetDBSaveData();
-        tmpDB.id = 9;
+        tmpDB.id = Common.DB_CONTINUE;
         tmpDB.initial = false;
         tmpDB.DebugPrint();
         dbTable.Update(tmpDB);
@@ -939,7 +939,7 @@ public class Player : MonoBehaviour
         ComepUserData tmpDB;
         tmpDB = sound.GetDBSaveData();
         tmpDB.DebugPrint();
-        tmpDB.id = 9;
+        tmpDB.id = Common.DB_CONTINUE;
         tmpDB.initial = false;
         dbTable.Update(tmpDB);
 
@@ -964,7 +964,7 @@ public class Player : MonoBehaviour
         sound.fContinue = true;
         ComepUserData tmpDB;
         tmpDB = sound.GetDBSaveData();
-        tmpDB.id = 9;
+        tmpDB.id = Common.DB_CONTINUE;
         tmpDB.initial = false;
         tmpDB.DebugPrint();
         dbTable.Update(tmpDB);
@@ -991,9 +991,9 @@ public class Player : MonoBehaviour
 
         //  再生中なら一時停止する
         CriAtomExPlayer.Status status  = sound.GetStatus();
-        if(status == CriAtomExPlayer.Status.Playing && sound.GetPlayStatus() == 1 && Common.player_st == 0) {
+        if(status == CriAtomExPlayer.Status.Playing && sound.GetPlayStatus() == 1 && Common.player_st == Common.PLAYERST_PLAYING) {
             Screen.sleepTimeout = SleepTimeout.SystemSetting;
-            Common.player_st = 3;
+            Common.player_st = Common.PLAYERST_BM_PAUSE;
             sound.Pause();
         }
 	}
@@ -1070,7 +1070,7 @@ public class Player : MonoBehaviour
         sound.fContinue = false;
         ComepUserData tmpDB;
         tmpDB = sound.GetDBSaveData();
-        tmpDB.id = 9;
+        tmpDB.id = Common.DB_CONTINUE;
         tmpDB.initial = false;
         tmpDB.DebugPrint();
         dbTable.Update(tmpDB);
@@ -1092,7 +1092,7 @@ public class Player : MonoBehaviour
 
         Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
-        Common.player_st = 0;
+        Common.player_st = Common.PLAYERST_PLAYING;
         sound.Resume();
 
         //  ボタン変更
@@ -1109,7 +1109,7 @@ public class Player : MonoBehaviour
         Debug.Log("停止");
         Screen.sleepTimeout = SleepTimeout.SystemSetting;
 
-        Common.player_st = 2;
+        Common.player_st = Common.PLAYERST_BTN_PAUSE;
         sound.Pause();
 
         //  ボタン変更

@@ -49,7 +49,7 @@ public class Regulation : MonoBehaviour {
             case STEP.NEXT_CPREG:
                 if (Wipe.IsEnd())
                 {
-                    Common.webviewId = 0;
+                    Common.webviewId = Common.WEBVIEW_CPREGID;
                     Loading.SetLevelName("WebviewPage");
                     SceneManager.LoadScene("Loading");
                 }
@@ -57,7 +57,7 @@ public class Regulation : MonoBehaviour {
             case STEP.NEXT_DXREG:
                 if (Wipe.IsEnd())
                 {
-                    Common.webviewId = 1;
+                    Common.webviewId = Common.WEBVIEW_DXREGID;
                     Loading.SetLevelName("WebviewPage");
                     SceneManager.LoadScene("Loading");
                 }
@@ -65,7 +65,7 @@ public class Regulation : MonoBehaviour {
             case STEP.NEXT_TALAW:
                 if (Wipe.IsEnd())
                 {
-                    Common.webviewId = 2;
+                    Common.webviewId = Common.WEBVIEW_TALAWID;
                     Loading.SetLevelName("WebviewPage");
                     SceneManager.LoadScene("Loading");
                 }

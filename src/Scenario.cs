@@ -179,7 +179,7 @@ public class Scenario : MonoBehaviour
 				//通信終了
 				if(http.ProcEnd)
 				{
-					if(http.State == 2)
+					if(http.State == HttpRequestManager.FINISH)
 					{
 						Debug.Log(http.ResponseText);
 
@@ -223,7 +223,7 @@ public class Scenario : MonoBehaviour
 							{
 								Debug.Log("リストは更新されている");								
 
-								dialogMesId = 10;
+								dialogMesId = Common.EPILISTUPDATE;
 								step = STEP.DIALOG;
 							}
 
@@ -260,16 +260,16 @@ public class Scenario : MonoBehaviour
 							}
 						}
 					}
-					else if(http.State == -1)
+					else if(http.State == HttpRequestManager.ERROR)
 					{
-						if (http.ErrorCode == 4)
+						if (http.ErrorCode == HttpRequestManager.MAINTENANCE)
 						{
-							dialogMesId = 15;
+							dialogMesId = Common.SERVERMAINTENANCE;
 							step = STEP.DIALOG;						
 						}
 						else
 						{
-							dialogMesId = 3;
+							dialogMesId = Common.EPILISTERROR;
 							step = STEP.DIALOG;							
 						}
 					}
@@ -292,7 +292,7 @@ public class Scenario : MonoBehaviour
 				//通信終了
 				if(http.ProcEnd)
 				{
-					if(http.State == 2)
+					if(http.State == HttpRequestManager.FINISH)
 					{
 						Debug.Log(http.ResponseText);	
 						
@@ -310,7 +310,7 @@ public class Scenario : MonoBehaviour
 						//データベースを検索して、初回ユーザー(未プレイ)があったら消す。
 						//9人分検索して、save_listIdが一緒で、fInitialが登録されていないユーザーを消す。
 						
-						for(int i = 0; i < 9; i++)
+						for(int i = 0; i < Common.DB_SAVEDATAMAX; i++)
 						{
 							ComepUserData tUserData = dbTable.SelectFromPrimaryKey(i + 1);
 							
@@ -320,7 +320,7 @@ public class Scenario : MonoBehaviour
 							{
 								if(tUserData.save_listId == sound.save_listId)
 								{
-									tUserData.save_time = -5000;
+									tUserData.save_time = Common.THISEPISODE_UPDATED;
 									dbTable.Update(tUserData);
 								}
 							}
@@ -330,16 +330,16 @@ public class Scenario : MonoBehaviour
 						Wipe.FadeOut();
 						step = STEP.NEXT_PLAYER;
 					}
-					else if(http.State == -1)
+					else if(http.State == HttpRequestManager.ERROR)
 					{
-						if (http.ErrorCode == 4)
+						if (http.ErrorCode == HttpRequestManager.MAINTENANCE)
 						{
-							dialogMesId = 15;
+							dialogMesId = Common.SERVERMAINTENANCE;
 							step = STEP.DIALOG;						
 						}
 						else
 						{
-							dialogMesId = 4;
+							dialogMesId = Common.EPIERROR;
 							step = STEP.DIALOG;							
 						}
 					}
@@ -361,7 +361,7 @@ public class Scenario : MonoBehaviour
 				//通信終了
 				if(http.ProcEnd)
 				{
-					if(http.State == 2)
+					if(http.State == HttpRequestManager.FINISH)
 					{
 						Debug.Log(http.ResponseText);	
 						
@@ -381,7 +381,7 @@ public class Scenario : MonoBehaviour
 							//データベースを検索して、初回ユーザー(未プレイ)があったら消す。
 							//9人分検索して、save_listIdが一緒で、fInitialが登録されていないユーザーを消す。
 							
-							for(int i = 0; i < 9; i++)
+							for(int i = 0; i < Common.DB_SAVEDATAMAX; i++)
 							{
 								ComepUserData tUserData = dbTable.SelectFromPrimaryKey(i + 1);
 								
@@ -391,7 +391,7 @@ public class Scenario : MonoBehaviour
 								{
 									if(tUserData.save_listId == sound.save_listId)
 									{
-										tUserData.save_time = -5000;
+										tUserData.save_time = Common.THISEPISODE_UPDATED;
 										dbTable.Update(tUserData);
 									}
 								}
@@ -406,16 +406,16 @@ public class Scenario : MonoBehaviour
 						Wipe.FadeOut();
 						step = STEP.NEXT_PLAYER;
 					}
-					else if(http.State == -1)
+					else if(http.State == HttpRequestManager.ERROR)
 					{
-						if (http.ErrorCode == 4)
+						if (http.ErrorCode == HttpRequestManager.MAINTENANCE)
 						{
-							dialogMesId = 15;
+							dialogMesId = Common.SERVERMAINTENANCE;
 							step = STEP.DIALOG;						
 						}
 						else
 						{
-							dialogMesId = 5;
+							dialogMesId = Common.EPIUPDATECHECKERROR;
 							step = STEP.DIALOG;							
 						}
 						
@@ -429,7 +429,7 @@ public class Scenario : MonoBehaviour
 				
 				Debug.Log(Common.dialogMes[dialogMesId]);
 				//どのダイアログかで分岐・・・・タイトルバー分岐
-				if(dialogMesId == 2 || dialogMesId == 3 || dialogMesId == 4 || dialogMesId == 5)
+				if(dialogMesId == Common.IAPINFOERROR || dialogMesId == Common.EPILISTERROR || dialogMesId == Common.EPIERROR || dialogMesId == Common.EPIUPDATECHECKERROR)
 				{
 					if(branchProc)
 					{
@@ -442,29 +442,29 @@ public class Scenario : MonoBehaviour
 						DialogManager.Instance.SetLabel("はい", "トップへ", "");	
 					}
 				}
-				else if (dialogMesId == 8)
+				else if (dialogMesId == Common.EXPIRATIONERROR)
 				{
 						//はいのとき、思いの時・・ラベル変更
 						DialogManager.Instance.SetLabel("設定へ", "閉じる", "");
 				}
-				else if (dialogMesId == 14)
+				else if (dialogMesId == Common.PROMPTPROCEDURE)
 				{
 						//はいのとき、思いの時・・ラベル変更
 						DialogManager.Instance.SetLabel("設定へ", "キャンセル", "");
 				}
-				else if (dialogMesId == 10)
+				else if (dialogMesId == Common.EPILISTUPDATE)
 				{					
 						//はいのとき、思いの時・・ラベル変更
 						DialogManager.Instance.SetLabel("", "", "閉じる");
 				}
-				else if (dialogMesId == 15)
+				else if (dialogMesId == Common.SERVERMAINTENANCE)
 				{					
 						//はいのとき、思いの時・・ラベル変更
 						DialogManager.Instance.SetLabel("", "", "トップへ");
 				}
 				
 				
-				if(dialogMesId == 2 || dialogMesId == 3 || dialogMesId == 4 || dialogMesId == 5 || dialogMesId == 8 || dialogMesId == 14)
+				if(dialogMesId == Common.IAPINFOERROR || dialogMesId == Common.EPILISTERROR || dialogMesId == Common.EPIERROR || dialogMesId == Common.EPIUPDATECHECKERROR || dialogMesId == Common.EXPIRATIONERROR || dialogMesId == Common.PROMPTPROCEDURE)
 				{
 					DialogManager.Instance.ShowSelectDialog(	Common.dialogMes[dialogMesId], 
 						(bool result) => {
@@ -476,28 +476,28 @@ public class Scenario : MonoBehaviour
 															//はい
 															se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 															
-															if(dialogMesId == 2)
+															if(dialogMesId == Common.IAPINFOERROR)
 															{
 																step = STEP.API_USERIAPINFO;
 															}
-															else if(dialogMesId == 3)
+															else if(dialogMesId == Common.EPILISTERROR)
 															{
 																step = STEP.API_GETEPISODELIST;
 															}
-															else if(dialogMesId == 5)
+															else if(dialogMesId == Common.EPIUPDATECHECKERROR)
 															{
 																step = STEP.API_EPIUPDATECHECK;
 															}
-															else if(dialogMesId == 4)
+															else if(dialogMesId == Common.EPIERROR)
 															{																
 																step = STEP.API_GETEPISODE;
 															}
-															else if(dialogMesId == 8)
+															else if(dialogMesId == Common.EXPIRATIONERROR)
 															{	
 																Wipe.FadeOut();
 																step = STEP.NEXT_CONFIG;																
 															}
-															else if(dialogMesId == 14)
+															else if(dialogMesId == Common.PROMPTPROCEDURE)
 															{	
 																Wipe.FadeOut();
 																step = STEP.NEXT_CONFIG;																
@@ -508,7 +508,7 @@ public class Scenario : MonoBehaviour
 															//いいえ
 															se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
 															
-															if(dialogMesId == 2 || dialogMesId == 3 || dialogMesId == 4 || dialogMesId == 5)
+															if(dialogMesId == Common.IAPINFOERROR || dialogMesId == Common.EPILISTERROR || dialogMesId == Common.EPIERROR || dialogMesId == Common.EPIUPDATECHECKERROR)
 															{
 																if(branchProc)
 																{
@@ -524,13 +524,13 @@ public class Scenario : MonoBehaviour
 																	SceneManager.LoadScene("Loading");
 																}
 															}
-															else if(dialogMesId == 14)
+															else if(dialogMesId == Common.PROMPTPROCEDURE)
 															{
 																touchGuard.SetActive(false);
 																http.HideIndicator();
 																step = STEP.MAIN;
 															}
-						                                    else if(dialogMesId == 8)
+						                                    else if(dialogMesId == Common.EXPIRATIONERROR)
 															{															
 																Wipe.FadeOut();
 																step = STEP.ENTERAGAIN;
@@ -540,19 +540,19 @@ public class Scenario : MonoBehaviour
 						                            });
 				}
 				
-				else if(dialogMesId == 10 || dialogMesId == 15)
+				else if(dialogMesId == Common.EPILISTUPDATE || dialogMesId == Common.SERVERMAINTENANCE)
 				{
 					DialogManager.Instance.ShowSubmitDialog(	Common.dialogMes[dialogMesId], 
 						(bool result) => {           
 															//はい
 															se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 															
-															if(dialogMesId == 10)
+															if(dialogMesId == Common.EPILISTUPDATE)
 															{
 																Wipe.FadeOut();
 																step = STEP.ENTERAGAIN;
 															}
-															else if(dialogMesId == 15)
+															else if(dialogMesId == Common.SERVERMAINTENANCE)
 															{
 																if(branchProc)
 																{
@@ -827,7 +827,7 @@ public class Scenario : MonoBehaviour
 			}
 			else
 			{
-				dialogMesId = 14;
+				dialogMesId = Common.PROMPTPROCEDURE;
 				step = STEP.DIALOG;
 			}
 		}

@@ -83,7 +83,7 @@ public class WebviewPage : MonoBehaviour
 							SceneManager.LoadScene("Loading");
 							break;
 
-						case 1:
+						case Common.WEBVIEW_DXREGID:
 							Debug.Log("PrevScene：" + Loading.GetPrevLevelName());
 							if( Loading.GetPrevLevelName() == "Config" )
 							{

@@ -89,7 +89,7 @@ public class WinBookmark : MonoBehaviour
 			Debug.Log(Common.dialogMes[dialogMesId]);
 			switch (dialogMesId)
 			{
-				case 9:
+				case Common.OVERWRITECHECK:
 					DialogManager.Instance.SetLabel("OK", "キャンセル", string.Empty);
 					break;
 			}
@@ -152,10 +152,10 @@ public class WinBookmark : MonoBehaviour
 
 			step = STEP.BACK;
             Player.player_bmType = Player.BOOKMARK_END;
-            if (sound.GetPlayStatus() == 2 && Common.player_st == 3)
+            if (sound.GetPlayStatus() == 2 && Common.player_st == Common.PLAYERST_BM_PAUSE)
             {
                 Screen.sleepTimeout = SleepTimeout.NeverSleep;
-                Common.player_st = 0;
+                Common.player_st = Common.PLAYERST_PLAYING;
                 sound.Resume();
             }
 		}
@@ -181,7 +181,7 @@ public class WinBookmark : MonoBehaviour
 				touchGuard.SetActive(false);
 				return;
 			}
-			dialogMesId = 9;
+			dialogMesId = Common.OVERWRITECHECK;
 			step = STEP.DIALOG;
 		}
 		else

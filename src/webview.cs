@@ -57,7 +57,7 @@ public class Webview : MonoBehaviour {
 
 		switch (Common.webviewId) {
 
-		case 4:
+		case Common.WEBVIEW_CONTACTID:
 
 			Debug.Log ("webviewURL:" + Common.webviewUrl[Common.webviewId] + UserData.OpenID.Replace(",", string.Empty) );
 			webViewObject.LoadURL(Common.webviewUrl[Common.webviewId] + UserData.OpenID.Replace(",", string.Empty) );
