@@ -68,11 +68,11 @@ public class Bookmark : MonoBehaviour
             case STEP.INIT:
                 for (int i = 0; i < bookmark.Length; i++)
                 {
-                    var komaru = dbTable.SelectFromPrimaryKey(i + 1);
+                    var saveData = dbTable.SelectFromPrimaryKey(i + 1);
 
-                    if (komaru.initial != true)
+                    if (saveData.initial != true)
                     {
-                        bookmark[i].GetComponent<BookmarkData>().setBookmark(komaru);
+                        bookmark[i].GetComponent<BookmarkData>().setBookmark(saveData);
                     }
                 }
 
@@ -220,17 +220,17 @@ public class Bookmark : MonoBehaviour
                         Debug.Log(http.ResponseText);
                         Common.episodeList = JsonUtility.FromJson<ResponseEpisodeList>(http.ResponseText);
 
-                        bool fok = false;
+                        bool found = false;
                         for (int i = 0; i < Common.episodeList.episode_list.Length; i++)
                         {
                             if (Common.episodeList.episode_list[i].id == sound.save_listId)
                             {
-                                fok = true;
+                                found = true;
                                 break;
                             }
                         }
 
-                        if (fok == true)
+                        if (found == true)
                         {
                             if (File.Exists(Path.Combine(Application.persistentDataPath, sound.save_acbFileName)) == false)
                             {
@@ -299,13 +299,13 @@ public class Bookmark : MonoBehaviour
                         //ストーリメニュー選択で始めるメニューを変更する為
                         for (int i = 0; i < Common.DB_SAVEDATAMAX; i++)
                         {
-                            var komaru = dbTable.SelectFromPrimaryKey(i + 1);
-                            if (komaru.initial != true)
+                            var saveData = dbTable.SelectFromPrimaryKey(i + 1);
+                            if (saveData.initial != true)
                             {
-                                if (komaru.save_listId == sound.save_listId)
+                                if (saveData.save_listId == sound.save_listId)
                                 {
-                                    komaru.save_time = Common.THISEPISODE_UPDATED;
-                                    dbTable.Update(komaru);
+                                    saveData.save_time = Common.THISEPISODE_UPDATED;
+                                    dbTable.Update(saveData);
                                 }
                             }
                         }
@@ -363,13 +363,13 @@ public class Bookmark : MonoBehaviour
                             //ストーリメニュー選択で始めるメニューを変更する為
                             for (int i = 0; i < Common.DB_SAVEDATAMAX; i++)
                             {
-                                var komaru = dbTable.SelectFromPrimaryKey(i + 1);
-                                if (komaru.initial != true)
+                                var saveData = dbTable.SelectFromPrimaryKey(i + 1);
+                                if (saveData.initial != true)
                                 {
-                                    if (komaru.save_listId == sound.save_listId)
+                                    if (saveData.save_listId == sound.save_listId)
                                     {
-                                        komaru.save_time = Common.THISEPISODE_UPDATED;
-                                        dbTable.Update(komaru);
+                                        saveData.save_time = Common.THISEPISODE_UPDATED;
+                                        dbTable.Update(saveData);
                                     }
                                 }
                             }
@@ -512,9 +512,9 @@ public class Bookmark : MonoBehaviour
                                 case Common.PUBLISHENDERROR:
                                     touchGuard.SetActive(false);
                                     bookmark[bmarkNo - 1].GetComponent<BookmarkData>().Clear();
-                                    var komaru = dbTable.SelectFromPrimaryKey(Common.DB_INITIALIZE);
-                                    komaru.id = bmarkNo;
-                                    dbTable.Update(komaru);
+                                    var saveData = dbTable.SelectFromPrimaryKey(Common.DB_INITIALIZE);
+                                    saveData.id = bmarkNo;
+                                    dbTable.Update(saveData);
                                     http.HideIndicator();
                                     step = STEP.MAIN;
                                     break;
@@ -554,11 +554,11 @@ public class Bookmark : MonoBehaviour
             bmarkNo = no;
 
             Debug.Log("栞番号：" + bmarkNo);
-            ComepUserData komaru = dbTable.SelectFromPrimaryKey(bmarkNo);
+            ComepUserData saveData = dbTable.SelectFromPrimaryKey(bmarkNo);
 
             // player用のサウンドをセット
             sound.fContinue = true;
-            sound.SetDBSaveData(komaru);
+            sound.SetDBSaveData(saveData);
 
             // 入力遮断パネル表示
             touchGuard.SetActive(true);

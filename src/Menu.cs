@@ -165,34 +165,34 @@ public class Menu : MonoBehaviour
 					{
 						Debug.Log(http.ResponseText);
 						Common.episodeList = JsonUtility.FromJson<ResponseEpisodeList>(http.ResponseText);
-						bool filter = false;
-						int fil = 0;
+						bool found = false;
+						int foundIndex = 0;
 						for (int i = 0; i < Common.episodeList.episode_list.Length; i++)
 						{
 							if (Common.episodeList.episode_list[i].id == sound.save_listId)
 							{
-								filter = true;
-								fil = i;
+								found = true;
+								foundIndex = i;
 								break;
 							}
 						}
 						if (sound.save_listId == 0)
 						{
 							Debug.Log("プロローグのデータなのでエピソードリストの先頭要素(一番古い話)を設定します");
-							filter = true;
-							fil = -1;
+							found = true;
+							foundIndex = -1;
 						}
-						if (filter == true)
+						if (found == true)
 						{
 							if (sound.save_playendf == true)
 							{
 								Debug.Log("セーブしてあるエピソードの再生が終了。次のエピソードを検索");
-								if (fil == Common.episodeList.episode_list.Length - 1)
+								if (foundIndex == Common.episodeList.episode_list.Length - 1)
 								{
 									Debug.Log("このエピソードが最新話");
 									sound.fNewEpisode = true;
 									sound.fContinue = false;
-									if (fil == -1)
+									if (foundIndex == -1)
 									{
 										Debug.Log("プロローグが最新話");
 										Wipe.FadeOut();
@@ -205,10 +205,10 @@ public class Menu : MonoBehaviour
                                     Debug.Log("このエピソードは最新話ではない");
                                     sound.fNewEpisode = false;
 									sound.fContinue = false;
-									sound.save_listId = Common.episodeList.episode_list[fil + 1].id;
-									sound.save_type = Common.episodeList.episode_list[fil + 1].type;
-									sound.save_acbFileName = Common.episodeList.episode_list[fil + 1].voice_file;
-									sound.save_title = Common.episodeList.episode_list[fil + 1].title;
+									sound.save_listId = Common.episodeList.episode_list[foundIndex + 1].id;
+									sound.save_type = Common.episodeList.episode_list[foundIndex + 1].type;
+									sound.save_acbFileName = Common.episodeList.episode_list[foundIndex + 1].voice_file;
+									sound.save_title = Common.episodeList.episode_list[foundIndex + 1].title;
 								}
 							}
 							if (File.Exists(Path.Combine(Application.persistentDataPath, sound.save_acbFileName)) == false)

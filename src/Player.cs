@@ -102,7 +102,7 @@ public class Player : MonoBehaviour
     }
     
     //  バナー広告表示用フラグ
-    private bool                                                loackFlag;
+    private bool                                                lockFlag;
 
 	// Use this for initialization
 	void Start () {
@@ -120,7 +120,7 @@ public class Player : MonoBehaviour
         // ガード開始
         touchGuard.SetActive(true);
 
-        loackFlag = false;
+        lockFlag = false;
     }
 
 	// スタートタイム（ミリ秒）
@@ -250,7 +250,7 @@ public class Player : MonoBehaviour
 	     	break;
 	  	case STEP.MAIN:
             //  ネイティブのバックボタン対応
-            if(!loackFlag && Application.platform == RuntimePlatform.Android && Input.GetKeyDown(KeyCode.Escape) && player_bmType == BOOKMARK_NONE) {
+            if(!lockFlag && Application.platform == RuntimePlatform.Android && Input.GetKeyDown(KeyCode.Escape) && player_bmType == BOOKMARK_NONE) {
                 OnClick_BACK();
             }
 
@@ -1012,7 +1012,7 @@ public class Player : MonoBehaviour
             lockScreen[i].SetActive(true);
         }
         //  バナー非表示
-        loackFlag = true;
+        lockFlag = true;
         offAdBanner();
     }
     //  バナー非表示用のアンロック処理
@@ -1029,7 +1029,7 @@ public class Player : MonoBehaviour
             lockScreen[i].SetActive(false);
         }
         //  バナー表示
-        loackFlag = false;
+        lockFlag = false;
         onAdBanner();
     }
 
@@ -1269,16 +1269,16 @@ public class Player : MonoBehaviour
 		Debug.Log("OnClickTest:flag = " + flag);			//	キュー情報取得可否
 		Debug.Log("OnClickTest:info = " + info.userData);
 
-		string	StrDataAA;
+		string	strData;
 		int		i;
 
-		StrDataAA = info.userData;
+		strData = info.userData;
 
 		//	ユーザーデータ内は後ろに終了を表すデータが入っている
 		int				enData = 0;
-		string[]		d1 = StrDataAA.Split('\n');
-		for(i = d1.Length - 1; i >= 0; i--) {
-			if(d1[i].IndexOf("End") != -1 || d1[i].IndexOf("end") != -1) {
+		string[]		lines = strData.Split('\n');
+		for(i = lines.Length - 1; i >= 0; i--) {
+			if(lines[i].IndexOf("End") != -1 || lines[i].IndexOf("end") != -1) {
 				enData = i + 1;
 				break;
 			}
@@ -1297,8 +1297,8 @@ public class Player : MonoBehaviour
 		int		dataNo					= 0;
 
 		for(i = 0; i < dataCnt; i++) {
-			if(d1[i].IndexOf(',') != -1) {
-				userData[dataNo]		= d1[i].Split(',');
+			if(lines[i].IndexOf(',') != -1) {
+				userData[dataNo]		= lines[i].Split(',');
 				if(userData[dataNo][3].IndexOf("Select(") > -1) {
 					string	tmp = userData[dataNo][3].Replace("Select(",string.Empty);
 					tmp = tmp.Replace(")",string.Empty);

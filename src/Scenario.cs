@@ -22,7 +22,7 @@ public class Scenario : MonoBehaviour
 	private RectTransform epListRectTransform ;
 	private ScrollRect scrollViewRect;
 	
-	const float EPBUTTON_HEIHGT = 112f;
+	const float EPBUTTON_HEIGHT = 112f;
 	
 	public GameObject newEpiRecord;
 	
@@ -593,7 +593,7 @@ public class Scenario : MonoBehaviour
 			{
 				touchGuard.SetActive(false);
 				
-				epListRectTransform.localPosition = new Vector2(epListRectTransform.localPosition.x, epListRectTransform.localPosition.y - (epListRectTransform.sizeDelta.y - EPBUTTON_HEIHGT));
+				epListRectTransform.localPosition = new Vector2(epListRectTransform.localPosition.x, epListRectTransform.localPosition.y - (epListRectTransform.sizeDelta.y - EPBUTTON_HEIGHT));
 				scrollViewRect.content.sizeDelta = new Vector2(scrollViewRect.content.sizeDelta.x, scrollViewRect.content.sizeDelta.y - (280 - epListRectTransform.sizeDelta.y));	
 				
 				if(Common.SUBSCRIBERDEBUGFLAG == false && UserData.Subscriber == "NO")
