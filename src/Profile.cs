@@ -145,7 +145,7 @@ public class Profile : MonoBehaviour {
                     for (int i = 0; i < objRectTransform.Length; i++)
                     {
                         objRectTransform[i].anchoredPosition = new Vector2(
-                            640 * i,
+                            Common.GAME_W * i,
                             objRectTransform[i].anchoredPosition.y);
                     }
                     Destroy(obj[RIGHT]);
@@ -175,7 +175,7 @@ public class Profile : MonoBehaviour {
                     for (int i = 0; i < objRectTransform.Length; i++)
                     {
                         objRectTransform[i].anchoredPosition = new Vector2(
-                            -(640 * ((objRectTransform.Length - 1) - i)),
+                            -(Common.GAME_W * ((objRectTransform.Length - 1) - i)),
                             objRectTransform[i].anchoredPosition.y);
                     }
                     Destroy(obj[LEFT]);
@@ -381,7 +381,7 @@ public class Profile : MonoBehaviour {
         obj[LEFT].transform.SetParent(bg.transform, false);
         objRectTransform[LEFT] = obj[LEFT].GetComponent<RectTransform>();
         obj[LEFT].GetComponent<Character>().MainScript = GetComponent<Profile>();
-        objRectTransform[LEFT].anchoredPosition = new Vector2(-640.0f, 0.0f);
+        objRectTransform[LEFT].anchoredPosition = new Vector2(-Common.GAME_W, 0.0f);
 
         // 中央
         prefab = Resources.Load(prefabName[nowChar]) as GameObject;
@@ -403,7 +403,7 @@ public class Profile : MonoBehaviour {
         obj[RIGHT].transform.SetParent(bg.transform, false);
         objRectTransform[RIGHT] = obj[RIGHT].GetComponent<RectTransform>();
         obj[RIGHT].GetComponent<Character>().MainScript = GetComponent<Profile>();
-        objRectTransform[RIGHT].anchoredPosition = new Vector2(640.0f, 0.0f);
+        objRectTransform[RIGHT].anchoredPosition = new Vector2(Common.GAME_W, 0.0f);
     }
 
     // プロフィール生成(特定位置に生成)
@@ -420,13 +420,13 @@ public class Profile : MonoBehaviour {
         switch (posId)
         {
             case LEFT:
-                objRectTransform[posId].anchoredPosition = new Vector2(-640.0f, 0.0f);
+                objRectTransform[posId].anchoredPosition = new Vector2(-Common.GAME_W, 0.0f);
                 break;
             case CENTER:
                 objRectTransform[posId].anchoredPosition = new Vector2(0.0f, 0.0f);
                 break;
             case RIGHT:
-                objRectTransform[posId].anchoredPosition = new Vector2(640.0f, 0.0f);
+                objRectTransform[posId].anchoredPosition = new Vector2(Common.GAME_W, 0.0f);
                 break;
         }
     }

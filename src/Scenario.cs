@@ -201,8 +201,8 @@ public class Scenario : MonoBehaviour
 								
 								sound.fContinue = false;
 								
-								sound.save_listId = (int)Common.episodeList.episode_list[epiListArrayNo].id;
-								sound.save_type = (int)Common.episodeList.episode_list[epiListArrayNo].type;
+								sound.save_listId = Common.episodeList.episode_list[epiListArrayNo].id;
+								sound.save_type = Common.episodeList.episode_list[epiListArrayNo].type;
 								sound.save_acbFileName = Common.episodeList.episode_list[epiListArrayNo].voice_file;								
 								sound.save_title = Common.episodeList.episode_list[epiListArrayNo].title;
 								
@@ -873,7 +873,7 @@ public class Scenario : MonoBehaviour
 	public void Instantiate_EpisodeButton()
 	{
 		int epCnt = Common.episodeList.episode_list.Length;
-		Scenario scenarioScript = this.GetComponent<Scenario>() as Scenario;
+		Scenario scenarioScript = this.GetComponent<Scenario>();
 		
 		
 		bool subScriberFlag = UserData.Subscriber == "YES" ? true : false ;

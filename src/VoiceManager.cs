@@ -65,7 +65,7 @@ public class VoiceManager : SingletonMonoBehaviour<VoiceManager>
 
 		// Only the millisecond part of the time is used, so the seed is always between 0 and 999.
 		CriAtomEx.SetRandomSeed( (uint)System.DateTime.UtcNow.Millisecond );
-		Debug.Log ("UTC.millisecond:" + (uint)System.DateTime.UtcNow.Millisecond );
+		Debug.Log ("UTC.millisecond:" + System.DateTime.UtcNow.Millisecond );
 
 
 

@@ -48,7 +48,7 @@ public class Webview : MonoBehaviour {
 		if (expansionAspect > 1.0f) {
 			// For example, a device aspect 1.2 times the base gives 640 × 0.2 = 128, logged as 64
 			// per side; the padding is only logged, never applied.
-			padding = 640f * (expansionAspect-1);
+			padding = Common.GAME_W * (expansionAspect-1);
 			//左右に黒帯
 		}
 		Debug.Log ("黒帯の幅:" + padding / 2f );
@@ -73,9 +73,9 @@ public class Webview : MonoBehaviour {
 
 		// Heights are scaled against 1136, so a screen 2272 pixels high gives magni 2 and a top
 		// margin of 300 pixels.
-		float magni = Screen.height / 1136.0f;
+		float magni = Screen.height / (float)Common.GAME_H;
 
-		webViewObject.SetMargins((int)(0), (int)(150 * magni), 0, 0);
+		webViewObject.SetMargins(0, (int)(150 * magni), 0, 0);
 
 		Debug.Log ("anchoredPosition.y:" + (int) (-gameObject.GetComponent<RectTransform>().anchoredPosition.y));
 
