@@ -902,7 +902,7 @@ public class Player : MonoBehaviour
 	public void OnClick_BACK() {
         se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
 	    //	操作禁止
-	    ((EventSystem)EventSystem.current).enabled = false;
+	    EventSystem.current.enabled = false;
 
 		//プレイヤー情報セーブ
 		setPData();
@@ -928,7 +928,7 @@ public class Player : MonoBehaviour
 	public void OnClick_MENU() {
         se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 	    //	操作禁止
-	    ((EventSystem)EventSystem.current).enabled = false;
+	    EventSystem.current.enabled = false;
 
 		//プレイヤー情報セーブ
 		setPData();
@@ -954,7 +954,7 @@ public class Player : MonoBehaviour
 	public void OnClick_CONFIG() {
         se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
 	    //	操作禁止
-	    ((EventSystem)EventSystem.current).enabled = false;
+	    EventSystem.current.enabled = false;
 
 		//	プレイヤー情報セーブ
 		setPData();
@@ -1221,8 +1221,7 @@ public class Player : MonoBehaviour
 			System.TimeSpan st2  =  System.TimeSpan.Parse(selectData[selectNow][(no * 2) + 1]);
 
 			if(st1.TotalMilliseconds == st2.TotalMilliseconds) {
-				int		base_no = selectNo[selectNow];
-				hisNo[base_no,1] = i;
+				hisNo[selectNo[selectNow],1] = i;
 				break;
 			}
 		}
@@ -1238,9 +1237,9 @@ public class Player : MonoBehaviour
 		choiceBg.SetActive(false);
 
 		//	無効ボタンがあったら回復させる
-		string[]	tmpStr = new string[] { "Button_storytop" ,"Button_prevblock", "Button_nextblock" , "Button_nextstory" };
+		string[]	buttonNames = new string[] { "Button_storytop" ,"Button_prevblock", "Button_nextblock" , "Button_nextstory" };
 		for(int i = 0; i < disableButton.Length; i++) {
-			if (Array.IndexOf (tmpStr, disableButton[i].gameObject.name) != -1) {
+			if (Array.IndexOf (buttonNames, disableButton[i].gameObject.name) != -1) {
 				Button bt = disableButton[i].GetComponent<Button>();
 				bt.interactable = true;
 			}
@@ -1403,13 +1402,11 @@ public class Player : MonoBehaviour
 	
 		//	時間位置から現在のブロック番号復帰
 		long	times = sound.save_time;
-		int		nowBlk = -1;
 		for(int i = 0; i < userData.Length; i++) {
 		    System.TimeSpan st  =  System.TimeSpan.Parse(userData[i][0]);
 		    System.TimeSpan et  =  System.TimeSpan.Parse(userData[i][1]);
 		    if(st.TotalMilliseconds < times && times <= et.TotalMilliseconds) {
-		    	nowBlk = i;
-		    	nowBlock = nowBlk;
+		    	nowBlock = i;
 		    	break;
 			}
 		}
