@@ -168,7 +168,7 @@ public class Config : MonoBehaviour
             case STEP.NEXT_HOWTORESTORE:
                 if (Wipe.IsEnd())
                 {
-                    Common.webviewId = 5 ;
+                    Common.webviewId = Common.WEBVIEW_HOWTORESTORE;
                     Loading.SetLevelName("HowToRestore");
                     SceneManager.LoadScene("Loading");
                 }
@@ -177,7 +177,7 @@ public class Config : MonoBehaviour
             case STEP.NEXT_DXREG:
                 if (Wipe.IsEnd())
                 {
-                    Common.webviewId = 1;
+                    Common.webviewId = Common.WEBVIEW_DXREGID;
                     Loading.SetLevelName("WebviewPage");
                     SceneManager.LoadScene("Loading");
                 }
@@ -330,7 +330,7 @@ public class Config : MonoBehaviour
         se.StopSeConfig();
         voice.StopVoiceConfig();
         bgm.StopBgmConfig();
-        se.PlaySeCommon(0, 1);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.NO);
         Wipe.FadeOut();
         step = STEP.BACK;
     }
@@ -348,7 +348,7 @@ public class Config : MonoBehaviour
 
         decideButton.interactable = false;
 
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
     }
 
 
@@ -370,7 +370,7 @@ public class Config : MonoBehaviour
         decideButton.interactable = false;
 
         //SE
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
     }
 
     public void OnClick_REGISTRATION()
@@ -419,7 +419,7 @@ public class Config : MonoBehaviour
         se.StopSeConfig();
         voice.StopVoiceConfig();
         bgm.StopBgmConfig();
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
         Wipe.FadeOut();
         step = STEP.NEXT_HOWTORESTORE;
     }
@@ -430,7 +430,7 @@ public class Config : MonoBehaviour
         se.StopSeConfig();
         voice.StopVoiceConfig();
         bgm.StopBgmConfig();
-        se.PlaySeCommon(0, 2);
+        se.PlaySeCommon((int)Common.SOUND.YESNO, (int)Common.SOUNDYN.YES);
         Wipe.FadeOut();
         step = STEP.NEXT_DXREG;
     }

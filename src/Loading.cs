@@ -149,7 +149,7 @@ public class Loading : MonoBehaviour
 					if ((now.Equals("Logo") == true) && (next.Equals("Top") == true))
 					{
 						bgm = BgmManager.Instance;
-						bgm.PlayBgmCommon(0, "M01");
+						bgm.PlayBgmCommon(BgmManager.ACB_SYSTEM, BgmManager.M01);
 					}
 					else if ((next.Equals("Player") == true) || (next.Equals("Config") == true))
 					{
@@ -161,7 +161,7 @@ public class Loading : MonoBehaviour
 						if ((next.Equals("Player") == false) && (next.Equals("Config") == false))
 						{
 							bgm = BgmManager.Instance;
-							bgm.PlayBgmCommon(0, "M01");
+							bgm.PlayBgmCommon(BgmManager.ACB_SYSTEM, BgmManager.M01);
 						}
 					}
 				}

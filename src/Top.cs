@@ -118,7 +118,7 @@ public class Top : MonoBehaviour
 				{
 					step = STEP.MAIN;
 					voice.StopVoiceCommon();
-					voice.PlayVoiceCommon(0, 0);
+					voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_TITLECALL);
 				}
 				break;
 
@@ -226,9 +226,9 @@ public class Top : MonoBehaviour
 				break;
 
 			case STEP.API_REGISTERUSER_:
-				// State 2 is handled as a finished response and -1 as a failure; any other value
+				// FINISH is handled as a finished response and ERROR as a failure; any other value
 				// keeps polling next frame.
-				if( http.State == 2 )
+				if( http.State == HttpRequestManager.FINISH )
 				{
 					ResponseUUID ru = JsonUtility.FromJson<ResponseUUID>(http.ResponseText);
 					UserData.OpenID = ru.uuid;
@@ -238,16 +238,16 @@ public class Top : MonoBehaviour
 
 					step = STEP.API_LOGINUSER;
 				}
-				else if( http.State == -1 )
+				else if( http.State == HttpRequestManager.ERROR )
 				{
-					if (http.ErrorCode == 4)
+					if (http.ErrorCode == HttpRequestManager.MAINTENANCE)
 					{
-						dialogMesId = 15;
+						dialogMesId = Common.SERVERMAINTENANCE;
 						step = STEP.DIALOG;
 					}
 					else
 					{
-						dialogMesId = 0;
+						dialogMesId = Common.REGISTERERROR;
 						step = STEP.DIALOG;
 					}
 				}
@@ -260,7 +260,7 @@ public class Top : MonoBehaviour
 				break;
 
 			case STEP.API_LOGINUSER_:
-				if (http.State == 2)
+				if (http.State == HttpRequestManager.FINISH)
 				{
 					Debug.Log("アクセストークン発行後の購入ステータス監視");
 					if( !fPassing && Common.purchaseStatus == Common.PURCHASE_STATUS.RECEIPT )
@@ -274,16 +274,16 @@ public class Top : MonoBehaviour
 						step = STEP.STATUSMONITORING;
 					}
 				}
-				else if (http.State == -1)
+				else if (http.State == HttpRequestManager.ERROR)
 				{
-					if (http.ErrorCode == 4)
+					if (http.ErrorCode == HttpRequestManager.MAINTENANCE)
 					{
-						dialogMesId = 15;
+						dialogMesId = Common.SERVERMAINTENANCE;
 						step = STEP.DIALOG;
 					}
 					else
 					{
-						dialogMesId = 1;
+						dialogMesId = Common.LOGINERROR;
 						step = STEP.DIALOG;
 					}
 				}
@@ -586,7 +586,7 @@ public class Top : MonoBehaviour
 	public void OnClick_VELRELOR()
 	{
 		touchGuard.SetActive( true );
-		pb = voice.PlayVoiceCommon(0, 1);
+		pb = voice.PlayVoiceCommon(VoiceManager.ACB_CHARACTERVOICE, VoiceManager.CHAR_CORPORATECALL);
 		step = STEP.CORPORATECALL;
 	}
 
